@@ -15,7 +15,7 @@ namespace dNav.Tests
 
         private static Idf Prescription(Regimen regimen, DateTime at)
         {
-            return new Idf(new EmptyIdf())
+            return new Idf(new dNav.Database.IDF())
             {
                 Regimen = regimen, Timestamp = at, IsFullUpdate = true, LongActingInsulinDrugType = 1, ShortActingInsulinDrugType = 2, PremixedInsulinDrugType = 3,
                 LongActingDose = 20, BreakfastDose = 10, LunchDose = 8, DinnerDose = 12, CorrectionFactor = 30, BreakfastCarbRatio = 15, LunchCarbRatio = 12, DinnerCarbRatio = 10
@@ -117,29 +117,6 @@ namespace dNav.Tests
             Assert.Equal(255, new Titrate(Drugs).UpdateDosage(Day0, newIdfs, new List<IIdf>(), new PheList()));
             var unknownDrug = Prescription(Regimen.Regimen3, Day0); unknownDrug.ShortActingInsulinDrugType = 9;
             Assert.Equal(255, Run(unknownDrug, Day0.AddDays(4), new PheList()).result);
-        }
-
-        private class EmptyIdf : IIdf
-        {
-            public Regimen Regimen { get; set; }
-            public DateTime Timestamp { get; set; }
-            public bool IsFullUpdate { get; set; }
-            public bool IsPartialIdf { get; set; }
-            public bool IsExternalIdf { get; set; }
-            public bool IsInternalIdf { get; set; }
-            public bool IsIgnoreMe { get; set; }
-            public DosageComponent SheImpactedThisDoseComponent { get; set; }
-            public int LongActingInsulinDrugType { get; set; }
-            public int ShortActingInsulinDrugType { get; set; }
-            public int PremixedInsulinDrugType { get; set; }
-            public short LongActingDose { get; set; }
-            public short BreakfastDose { get; set; }
-            public short LunchDose { get; set; }
-            public short DinnerDose { get; set; }
-            public short CorrectionFactor { get; set; }
-            public short BreakfastCarbRatio { get; set; }
-            public short LunchCarbRatio { get; set; }
-            public short DinnerCarbRatio { get; set; }
         }
     }
 }

@@ -1,4 +1,3 @@
-using dNav.Models;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -94,24 +93,24 @@ namespace dNav
         public static string All_NighttimeText { get; private set; }
         public static string All_OtherText { get; private set; }
         /// <summary>
-        /// Maps an event type to its configured label. AS_NEEDED returns the bedtime text. Unlisted
+        /// Maps an event type to its configured label. Unlisted
         /// event types return an empty string.
         /// </summary>
         public static string GetConfigifiedStringNameForEvent(Lanvilor.dNav.Interfaces.General.PatientHistoryEventType eventType)
         {
             switch (eventType)
             {
-                case Lanvilor.dNav.Interfaces.General.PatientHistoryEventType.AT_BREAKFAST:
+                case Lanvilor.dNav.Interfaces.General.PatientHistoryEventType.Breakfast:
                     return All_BreakfastText;
-                case Lanvilor.dNav.Interfaces.General.PatientHistoryEventType.AT_LUNCH:
+                case Lanvilor.dNav.Interfaces.General.PatientHistoryEventType.Lunch:
                     return All_LunchText;
-                case Lanvilor.dNav.Interfaces.General.PatientHistoryEventType.AT_DINNER:
+                case Lanvilor.dNav.Interfaces.General.PatientHistoryEventType.Dinner:
                     return All_DinnerText;
-                case Lanvilor.dNav.Interfaces.General.PatientHistoryEventType.AT_NIGHTTIME:
+                case Lanvilor.dNav.Interfaces.General.PatientHistoryEventType.Night:
                     return All_NighttimeText;
-                case Lanvilor.dNav.Interfaces.General.PatientHistoryEventType.AS_NEEDED:
+                case Lanvilor.dNav.Interfaces.General.PatientHistoryEventType.Bedtime:
                     return All_BedtimeText;
-                case Lanvilor.dNav.Interfaces.General.PatientHistoryEventType.OTHER:
+                case Lanvilor.dNav.Interfaces.General.PatientHistoryEventType.Other:
                     return All_OtherText;
             }
 

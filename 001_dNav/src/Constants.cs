@@ -1082,31 +1082,21 @@ namespace dNav
         /// <param name="regimen">Regimen.</param>
         public static bool IsDosingEventForRegimen(PatientHistoryEventType eventType, Regimen regimen)
         {
+            // Regimen 1 doses its long-acting insulin at bedtime, regimen 2 its premix at breakfast
+            // and dinner, and regimens 3 and 4 at each meal and at bedtime.
             switch (regimen)
             {
-                case Regimen.BasalBolus:
-                    if (eventType == PatientHistoryEventType.Bolus) return true;
-                    return false;
+                case Regimen.Regimen1:
+                    return eventType == PatientHistoryEventType.Bedtime;
 
-                case Regimen.SplitMix:
-                    // SplitMix accepts exactly two event types. Unlike MealScale and Premix, it
-                    // doesn't use an enum range, so it isn't affected by enum ordering.
-                    if (eventType == PatientHistoryEventType.Bolus || eventType == PatientHistoryEventType.Mix) return true;
-                    return false;
+                case Regimen.Regimen2:
+                    return eventType == PatientHistoryEventType.Breakfast || eventType == PatientHistoryEventType.Dinner;
 
-                case Regimen.MealScale:
-                case Regimen.Premix:
-                    // Depends on the declared order of PatientHistoryEventType: every value
-                    // numerically between Bolus and Breakfast counts as a dosing event. Reordering
-                    // or inserting enum members changes which events trigger a dose update for
-                    // these regimens.
-                    if (eventType >= PatientHistoryEventType.Bolus && eventType <= PatientHistoryEventType.Breakfast)
-                        return true;
-                    else
-                        return false;
+                case Regimen.Regimen3:
+                case Regimen.Regimen4:
+                    return eventType >= PatientHistoryEventType.Breakfast && eventType <= PatientHistoryEventType.Bedtime;
 
-                // NotApplicable and any regimen value not listed never trigger a dosage update.
-                case Regimen.NotApplicable:
+                // Any regimen value not listed never triggers a dosage update.
                 default:
                     return false;
             }
@@ -1158,6 +1148,12 @@ namespace dNav
         public const int E1E2E2_5E5TimeoutInSeconds = 180; // three minutes
         public const int RecommendedDoseTimeoutInSeconds = 180; // three minutes
         public const int SummaryTimeoutInSeconds = 180; // three minutes
+
+        /// <summary>
+        /// The "never" date of new rows' create, update and sync stamps. The unsynced queries count a
+        /// row as unsynced only while its sync stamp is before year 2, so this is DateTime.MinValue.
+        /// </summary>
+        public static readonly DateTime JAN1_1753_UTC = DateTime.SpecifyKind(DateTime.MinValue, DateTimeKind.Utc);
 
 
         // Max Bytes To send in Debug Dump for API 13 test devices

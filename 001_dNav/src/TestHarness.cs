@@ -221,7 +221,7 @@ namespace dNav
                             request.RecommendedDose = null;
                         }
 
-                        if (actualRegimen != Lanvilor.dNav.Interfaces.General.Regimen.Nutrition)
+                        if (actualRegimen != Lanvilor.dNav.Interfaces.General.Regimen.Regimen4)
                         {
                             // Carbs are sent only for the Nutrition regimen.
                             request.Carbs = null;

@@ -61,7 +61,7 @@ namespace dNav
         /// <summary>
         /// Returns a handle for StopTimer. Handles start at 1 and never repeat within a run.
         /// </summary>
-        public int StartTimer(double seconds, Action doWhenFinished, bool repeats)
+        public int StartTimer(double seconds, Action doWhenFinished, bool repeats = false)
         {
             var handleToTimer = NextHandle;
             shouldTimerComplete.Add(handleToTimer, true);

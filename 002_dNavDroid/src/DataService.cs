@@ -1,5 +1,4 @@
 using dNav;
-using dNav.Models;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -231,16 +231,16 @@ namespace dNav.Database
                 string name = string.Empty;
                 switch (Regimen)
                 {
-                    case Lanvilor.dNav.Interfaces.General.Regimen.R1:
+                    case Lanvilor.dNav.Interfaces.General.Regimen.Regimen1:
                         name = ConfigConstants.All_R1NameText;
                         break;
-                    case Lanvilor.dNav.Interfaces.General.Regimen.R2:
+                    case Lanvilor.dNav.Interfaces.General.Regimen.Regimen2:
                         name = ConfigConstants.All_R2NameText;
                         break;
-                    case Lanvilor.dNav.Interfaces.General.Regimen.R3:
+                    case Lanvilor.dNav.Interfaces.General.Regimen.Regimen3:
                         name = ConfigConstants.All_R3NameText;
                         break;
-                    case Lanvilor.dNav.Interfaces.General.Regimen.R4:
+                    case Lanvilor.dNav.Interfaces.General.Regimen.Regimen4:
                         name = ConfigConstants.All_R4NameText;
                         break;
                     default:
@@ -345,23 +345,23 @@ namespace dNav.Database
                 long rslt;
                 switch (Regimen)
                 {
-                    case Lanvilor.dNav.Interfaces.General.Regimen.R1:
+                    case Lanvilor.dNav.Interfaces.General.Regimen.Regimen1:
                         // R1 packs the basal drug as an offset from _BASAL_BASE into bits 45-49
                         // and the long-acting dose into bits 37-44. For example, drug type 112
                         // with a dose of 20 gives 0x0004000000000000 | 2<<45 (0x0000400000000000)
                         // | 20<<37 (0x0000028000000000), which is 0x0004428000000000.
                         rslt = _R1 | (LongActingInsulinDrugType - _BASAL_BASE) << 45 | (long)LongActingDose << 37;
                         break;
-                    case Lanvilor.dNav.Interfaces.General.Regimen.R2:
+                    case Lanvilor.dNav.Interfaces.General.Regimen.Regimen2:
                         // R2 has no bolus, lunch or correction fields, so it uses only the
                         // premixed drug offset and the breakfast and dinner doses. The bits of the
                         // fields it leaves out stay zero.
                         rslt = _R2 | (PremixedInsulinDrugType - _PREMIXED_BASE) << 45 | (long)BreakfastDose << 24 | (long)DinnerDose << 8;
                         break;
-                    case Lanvilor.dNav.Interfaces.General.Regimen.R3:
+                    case Lanvilor.dNav.Interfaces.General.Regimen.Regimen3:
                         rslt = _R3 | (LongActingInsulinDrugType - _BASAL_BASE) << 45 | (long)LongActingDose << 37 | (ShortActingInsulinDrugType - _BOLUS_BASE) << 32 | (long)BreakfastDose << 24 | (long)LunchDose << 16 | (long)DinnerDose << 8 | CorrectionFactor;
                         break;
-                    case Lanvilor.dNav.Interfaces.General.Regimen.R4:
+                    case Lanvilor.dNav.Interfaces.General.Regimen.Regimen4:
                         // R4 puts the carb ratios in the same bit slots that R3 uses for the meal
                         // doses, so the regimen bits decide how bits 8-31 are read.
                         rslt = _R4 | (LongActingInsulinDrugType - _BASAL_BASE) << 45 | (long)LongActingDose << 37 | (ShortActingInsulinDrugType - _BOLUS_BASE) << 32 | (long)BreakfastCarbRatio << 24 | (long)LunchCarbRatio << 16 | (long)DinnerCarbRatio << 8 | CorrectionFactor;
@@ -942,16 +942,16 @@ namespace dNav.Database
                 long rslt;
                 switch (Regimen)
                 {
-                    case Lanvilor.dNav.Interfaces.General.Regimen.R1:
+                    case Lanvilor.dNav.Interfaces.General.Regimen.Regimen1:
                         rslt = _R1;
                         break;
-                    case Lanvilor.dNav.Interfaces.General.Regimen.R2:
+                    case Lanvilor.dNav.Interfaces.General.Regimen.Regimen2:
                         rslt = _R2;
                         break;
-                    case Lanvilor.dNav.Interfaces.General.Regimen.R3:
+                    case Lanvilor.dNav.Interfaces.General.Regimen.Regimen3:
                         rslt = _R3;
                         break;
-                    case Lanvilor.dNav.Interfaces.General.Regimen.R4:
+                    case Lanvilor.dNav.Interfaces.General.Regimen.Regimen4:
                         rslt = _R4;
                         break;
                     default:
@@ -1283,16 +1283,16 @@ namespace dNav.Database
             // case here copies no dose fields.
             switch (t.Regimen)
             {
-                case Lanvilor.dNav.Interfaces.General.Regimen.R1:
+                case Lanvilor.dNav.Interfaces.General.Regimen.Regimen1:
                     t.LongActingInsulinDrugType = aidf.R1_BasalDrug1up.GetValueOrDefault();
                     t.LongActingDose = (short)aidf.R1_DailyDoseUnits.GetValueOrDefault();
                     break;
-                case Lanvilor.dNav.Interfaces.General.Regimen.R2:
+                case Lanvilor.dNav.Interfaces.General.Regimen.Regimen2:
                     t.PremixedInsulinDrugType = aidf.R2_PreMixedDrug1up.GetValueOrDefault();
                     t.BreakfastDose = (short)aidf.R2_BkDoseUnits.GetValueOrDefault();
                     t.DinnerDose = (short)aidf.R2_DinDoseUnits.GetValueOrDefault();
                     break;
-                case Lanvilor.dNav.Interfaces.General.Regimen.R3:
+                case Lanvilor.dNav.Interfaces.General.Regimen.Regimen3:
                     t.LongActingInsulinDrugType = aidf.R3_BasalDrug1up.GetValueOrDefault();
                     t.LongActingDose = (short)aidf.R3_BasalDoseUnits.GetValueOrDefault();
                     t.ShortActingInsulinDrugType = aidf.R3_BolusDrug1up.GetValueOrDefault();
@@ -1301,7 +1301,7 @@ namespace dNav.Database
                     t.DinnerDose = (short)aidf.R3_DinDoseUnits.GetValueOrDefault();
                     t.CorrectionFactor = (short)aidf.R3_CorrectionFactor.GetValueOrDefault();
                     break;
-                case Lanvilor.dNav.Interfaces.General.Regimen.R4:
+                case Lanvilor.dNav.Interfaces.General.Regimen.Regimen4:
                     t.LongActingInsulinDrugType = aidf.R4_BasalDrug1up.GetValueOrDefault();
                     t.LongActingDose = (short)aidf.R4_BasalDoseUnits.GetValueOrDefault();
                     t.ShortActingInsulinDrugType = aidf.R4_BolusDrug1up.GetValueOrDefault();

@@ -8,7 +8,6 @@ using System.Diagnostics;
 
 using dNav.Interfaces;
 using Lanvilor.dNav.Interfaces.General;
-using dNav.Algolib;
 using dNav.Common.Models;
 using Lanvilor.dNav.Algolib.UpdateDosage;
 using Newtonsoft.Json;

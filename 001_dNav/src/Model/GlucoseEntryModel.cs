@@ -1,7 +1,6 @@
 using System;
 using Lanvilor.dNav.Interfaces.General;
 using Xamarin.Forms;
-using dNav.Algo;
 using dNav.Common;
 using dNav.Common.Models;
 using dNav.Database;
@@ -43,17 +42,17 @@ namespace dNav.Model
                 // leave Drug unchanged. Set it after MyAIDF is loaded.
                 switch (Regimen)
                 {
-                    case Regimen.Basal:
+                    case Regimen.Regimen1:
                         Drug = MyAIDF.BasalDrugName;
                         break;
-                    case Regimen.Premixed:
+                    case Regimen.Regimen2:
                         Drug = MyAIDF.PreMixedDrugName;
                         break;
-                    case Regimen.Prandial:
-                    case Regimen.PumpPalCorrection:
+                    case Regimen.Regimen3:
+                    case Regimen.Regimen4:
                         // Prandial-type regimens use basal insulin at bedtime and bolus insulin
                         // otherwise.
-                        if (EntryEvent == PatientHistoryEventType.E104Bedtime)
+                        if (EntryEvent == PatientHistoryEventType.Bedtime)
                         {
                             Drug = MyAIDF.BasalDrugName;
                         }

@@ -500,7 +500,7 @@ namespace dNav.Network
                 factoryRequest.Dose = null;
                 factoryRequest.RecommendedDose = null;
             }
-            if (pHE.Regimen != Lanvilor.dNav.Interfaces.General.Regimen.RapidAnalogPlusCarbsInput)
+            if (pHE.Regimen != Lanvilor.dNav.Interfaces.General.Regimen.Regimen4)
             {
                 factoryRequest.Carbs = null;
             }

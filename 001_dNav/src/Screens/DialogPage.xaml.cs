@@ -9,7 +9,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
 
-using Constants = dNav.Common.Models.Constants;
 
 using System.Threading.Tasks;
 
@@ -100,7 +99,7 @@ namespace dNav.Screens
             if (LEFT_WHY.NotShownYet == _transOutReason)
             {
                 // NONE means the page never gets a timer, even when the simulate delays are set.
-                if (App.FORMS_WITH_TIMEOUT.NONE != E1to7IAm)
+                if (App.FORMS_WITH_TIMEOUT.None != E1to7IAm)
                 {
                     if ((_simulateBackInThisNumSeconds > 0) || (_simulateNextInThisNumSeconds > 0))
                     {

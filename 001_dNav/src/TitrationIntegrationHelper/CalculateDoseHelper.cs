@@ -1,4 +1,3 @@
-using dNav.TitrationIntegration;
 using Lanvilor.dNav.Algolib.CalcDose;
 using Lanvilor.dNav.Interfaces.General;
 using Newtonsoft.Json;
@@ -22,7 +21,7 @@ namespace dNav.TitrationIntegrationHelper
         /// Runs synchronously despite the name. Sets the three state properties as side effects and
         /// logs non-success codes.
         /// </summary>
-        public CalculateDoseResult CalculateDoseAsyncREALLYSYNC(dNav.Database.IDF idf, DateTime timeEntered, short glucose, PatientHistoryEventType eventType, short carbs)
+        public CalculateDoseResult CalculateDoseAsyncREALLYSYNC(dNav.Database.IDF idf, DateTime timeEntered, short glucose, PatientHistoryEventType eventType, short carbs = 0)
         {
             var calculateDoseRequest = new CalculateDoseRequest
             {
@@ -115,27 +114,9 @@ namespace dNav.TitrationIntegrationHelper
 
             // Only the dose events of each regimen can show an update; any other event returns
             // false.
-            switch (idf.Regimen)
+            if (!Constants.IsDosingEventForRegimen(patientHistoryEvent, idf.Regimen))
             {
-                case Regimen.Regimen1:
-                    if (patientHistoryEvent != PatientHistoryEventType.LongActingInsulinCorrection_FSII)
-                    {
-                        return false;
-                    }
-                    break;
-                case Regimen.Regimen2:
-                    if (patientHistoryEvent != PatientHistoryEventType.BreakfastInsulinCorrection_FSII && patientHistoryEvent != PatientHistoryEventType.DinnerInsulinCorrection_FSII)
-                    {
-                        return false;
-                    }
-                    break;
-                case Regimen.Regimen3:
-                case Regimen.Regimen4:
-                    if (patientHistoryEvent != PatientHistoryEventType.BG_CHO_FSII)
-                    {
-                        return false;
-                    }
-                    break;
+                return false;
             }
             // Expects the current event to be saved already, so the comparison is against its
             // stored recommendation.

@@ -56,22 +56,22 @@ namespace dNav.TitrationIntegrationWrapper
                     current.IsPartialIdf = true;
                     if (current.LongActingDose != previous.LongActingDose)
                     {
-                        current.SheImpactedThisDoseComponent = DosageComponent.LongActing;
+                        current.SheImpactedThisDoseComponent = DosageComponent.LA;
                     }
                     if (current.BreakfastDose != previous.BreakfastDose || current.BreakfastCarbRatio != previous.BreakfastCarbRatio)
                     {
-                        current.SheImpactedThisDoseComponent = DosageComponent.Breakfast;
+                        current.SheImpactedThisDoseComponent = DosageComponent.Bk;
                     }
                     if (current.LunchDose != previous.LunchDose || current.LunchCarbRatio != previous.LunchCarbRatio)
                     {
-                        current.SheImpactedThisDoseComponent = DosageComponent.Lunch;
+                        current.SheImpactedThisDoseComponent = DosageComponent.Lun;
                     }
                     if (current.DinnerDose != previous.DinnerDose || current.DinnerCarbRatio != previous.DinnerCarbRatio)
                     {
                         // Later checks overwrite earlier ones, so when several components changed,
                         // the last one checked wins (Dinner over Lunch over Breakfast over
                         // LongActing).
-                        current.SheImpactedThisDoseComponent = DosageComponent.Dinner;
+                        current.SheImpactedThisDoseComponent = DosageComponent.Din;
                     }
                 }
                 else
@@ -85,7 +85,7 @@ namespace dNav.TitrationIntegrationWrapper
         private static PheList GetPHEHistory(DateTime fromThisDate)
         {
             var pheList = new PheList();
-            // Fetches the 28 most recent PHEs up to the given date; re-sorted newest first, which
+            // Fetches the PHEs of the 28 days up to the given date; re-sorted newest first, which
             // the titration library receives.
             foreach (IPhe pheAny in App.Database.GetMostRecentPHEs(28, fromThisDate))
             {

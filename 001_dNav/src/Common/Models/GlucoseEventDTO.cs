@@ -79,16 +79,16 @@ namespace dNav.Common.Models
             // every R-field null.
             switch(AIDF.Regimen)
             {
-                case Lanvilor.dNav.Interfaces.General.Regimen.Reg1:
+                case Lanvilor.dNav.Interfaces.General.Regimen.Regimen1:
                     this.MyAIDF.R1_BasalDrug1up = AIDF.LongActingInsulinDrugType;
                     this.MyAIDF.R1_DailyDoseUnits = AIDF.LongActingDose;
                     break;
-                case Lanvilor.dNav.Interfaces.General.Regimen.Reg2:
+                case Lanvilor.dNav.Interfaces.General.Regimen.Regimen2:
                     this.MyAIDF.R2_BkDoseUnits = AIDF.BreakfastDose;
                     this.MyAIDF.R2_DinDoseUnits = AIDF.DinnerDose;
                     this.MyAIDF.R2_PreMixedDrug1up = AIDF.PremixedInsulinDrugType;
                     break;
-                case Lanvilor.dNav.Interfaces.General.Regimen.Reg3:
+                case Lanvilor.dNav.Interfaces.General.Regimen.Regimen3:
                     this.MyAIDF.R3_BasalDrug1up = AIDF.LongActingInsulinDrugType;
                     this.MyAIDF.R3_BolusDrug1up = AIDF.ShortActingInsulinDrugType;
                     this.MyAIDF.R3_BasalDoseUnits = AIDF.LongActingDose;
@@ -100,7 +100,7 @@ namespace dNav.Common.Models
                     // truncated on the way in.
                     this.MyAIDF.R3_CorrectionFactor = (decimal)AIDF.CorrectionFactor;
                     break;
-                case Lanvilor.dNav.Interfaces.General.Regimen.Reg4:
+                case Lanvilor.dNav.Interfaces.General.Regimen.Regimen4:
                     this.MyAIDF.R4_BasalDrug1up = AIDF.LongActingInsulinDrugType;
                     this.MyAIDF.R4_BolusDrug1up = AIDF.ShortActingInsulinDrugType;
                     this.MyAIDF.R4_BasalDoseUnits = AIDF.LongActingDose;

@@ -67,17 +67,17 @@ namespace dNav.Common.Models
 
             switch (Regimen)
             {
-                case (int)Lanvilor.dNav.Interfaces.General.Regimen.Reg1:
+                case (int)Lanvilor.dNav.Interfaces.General.Regimen.Regimen1:
                     returnString += $"BasDrug1up={R1_BasalDrug1up}, DailyDose={R1_DailyDoseUnits}";
                     break;
-                case (int)Lanvilor.dNav.Interfaces.General.Regimen.Reg2:
+                case (int)Lanvilor.dNav.Interfaces.General.Regimen.Regimen2:
                     returnString += $"PreMixDrug1up={R2_PreMixedDrug1up}, Bk={R2_BkDoseUnits}, Din={R2_DinDoseUnits}";
                     break;
-                case (int)Lanvilor.dNav.Interfaces.General.Regimen.Reg3:
+                case (int)Lanvilor.dNav.Interfaces.General.Regimen.Regimen3:
                     returnString += $"BasDrug1up={R3_BasalDrug1up}, BedDose={R3_BasalDoseUnits}, BolDrug1up={R3_BolusDrug1up}, " +
                     $"Bk={R3_BkDoseUnits}, Lun={R3_LunDoseUnits}, Din={R3_DinDoseUnits}, CF={R3_CorrectionFactor}";
                     break;
-                case (int)Lanvilor.dNav.Interfaces.General.Regimen.Reg4:
+                case (int)Lanvilor.dNav.Interfaces.General.Regimen.Regimen4:
                     returnString += $"BasDrug1up={R4_BasalDrug1up}, BedDose={R4_BasalDoseUnits}, BolDrug1up={R4_BolusDrug1up}, " +
                     $"Bk={R4_BkCarbRatio}, Lun={R4_LunCarbRatio}, Din={R4_DinCarbRatio}, CF={R4_CorrectionFactor}";
                     break;
@@ -117,16 +117,16 @@ namespace dNav.Common.Models
 
             switch (idf.Regimen)
             {
-                case Lanvilor.dNav.Interfaces.General.Regimen.Reg1:
+                case Lanvilor.dNav.Interfaces.General.Regimen.Regimen1:
                     this.R1_BasalDrug1up = idf.LongActingInsulinDrugType;
                     this.R1_DailyDoseUnits = idf.LongActingDose;
                     break;
-                case Lanvilor.dNav.Interfaces.General.Regimen.Reg2:
+                case Lanvilor.dNav.Interfaces.General.Regimen.Regimen2:
                     this.R2_PreMixedDrug1up = idf.PremixedInsulinDrugType;
                     this.R2_BkDoseUnits = idf.BreakfastDose;
                     this.R2_DinDoseUnits = idf.DinnerDose;
                     break;
-                case Lanvilor.dNav.Interfaces.General.Regimen.Reg3:
+                case Lanvilor.dNav.Interfaces.General.Regimen.Regimen3:
                     this.R3_BasalDrug1up = idf.LongActingInsulinDrugType;
                     this.R3_BolusDrug1up = idf.ShortActingInsulinDrugType;
                     this.R3_BasalDoseUnits = idf.LongActingDose;
@@ -135,7 +135,7 @@ namespace dNav.Common.Models
                     this.R3_DinDoseUnits = idf.DinnerDose;
                     this.R3_CorrectionFactor = (decimal)idf.CorrectionFactor;
                     break;
-                case Lanvilor.dNav.Interfaces.General.Regimen.Reg4:
+                case Lanvilor.dNav.Interfaces.General.Regimen.Regimen4:
                     this.R4_BasalDrug1up = idf.LongActingInsulinDrugType;
                     this.R4_BolusDrug1up = idf.ShortActingInsulinDrugType;
                     this.R4_BasalDoseUnits = idf.LongActingDose;
@@ -190,16 +190,16 @@ namespace dNav.Common.Models
             {
                 // Missing values become 0. Casting to short wraps values above 32767; for example,
                 // 40000 becomes -25536.
-                case Lanvilor.dNav.Interfaces.General.Regimen.Reg1:
+                case Lanvilor.dNav.Interfaces.General.Regimen.Regimen1:
                     idf.LongActingInsulinDrugType = R1_BasalDrug1up.GetValueOrDefault();
                     idf.LongActingDose = (short)R1_DailyDoseUnits.GetValueOrDefault();
                     break;
-                case Lanvilor.dNav.Interfaces.General.Regimen.Reg2:
+                case Lanvilor.dNav.Interfaces.General.Regimen.Regimen2:
                     idf.PremixedInsulinDrugType = R2_PreMixedDrug1up.GetValueOrDefault();
                     idf.BreakfastDose = (short)R2_BkDoseUnits.GetValueOrDefault();
                     idf.DinnerDose = (short)R2_DinDoseUnits.GetValueOrDefault();
                     break;
-                case Lanvilor.dNav.Interfaces.General.Regimen.Reg3:
+                case Lanvilor.dNav.Interfaces.General.Regimen.Regimen3:
                     idf.LongActingInsulinDrugType = R3_BasalDrug1up.GetValueOrDefault();
                     idf.ShortActingInsulinDrugType = R3_BolusDrug1up.GetValueOrDefault();
                     idf.BreakfastDose = (short)R3_BkDoseUnits.GetValueOrDefault();
@@ -209,7 +209,7 @@ namespace dNav.Common.Models
                     // The decimal-to-short cast drops the fraction, so 12.7 becomes 12.
                     idf.CorrectionFactor = (short)R3_CorrectionFactor.GetValueOrDefault();
                     break;
-                case Lanvilor.dNav.Interfaces.General.Regimen.Reg4:
+                case Lanvilor.dNav.Interfaces.General.Regimen.Regimen4:
                     idf.BreakfastCarbRatio = (short)R4_BkCarbRatio.GetValueOrDefault();
                     idf.LongActingInsulinDrugType = R4_BasalDrug1up.GetValueOrDefault();
                     idf.ShortActingInsulinDrugType = R4_BolusDrug1up.GetValueOrDefault();

@@ -1,6 +1,5 @@
 using System;
 using System.Timers;
-using dNav.Algolib.General;
 using dNav.Model;
 using Xamarin.Essentials;
 using Xamarin.Forms;

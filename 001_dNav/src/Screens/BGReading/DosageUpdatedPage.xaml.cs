@@ -1,6 +1,6 @@
-using dNav.Common.Screens.BGReading;
 using dNav.Model;
 using System;
+using System.ComponentModel;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -255,5 +255,62 @@ namespace dNav.Screens.BGReading
             // Need to use ConfigConstants option since this modifies variable on this device (on phones, these are configured during attached debugging only)
             Vibration.Vibrate(ConfigConstants.All_VibrateLengthMs);
         }
+    }
+
+    public class DosageUpdatedPageModel : INotifyPropertyChanged
+    {
+        private string _message;
+
+        /// <summary>
+        /// These values come from ConfigConstants and never raise a change notice, so bindings read
+        /// them once.
+        /// </summary>
+        public Color BackgroundColor
+        {
+            get { return ConfigConstants.All_BackgroundColor; }
+        }
+
+        public double ButtonFontSize
+        {
+            get { return ConfigConstants.E1to4_BackNextDoneFontSize; }
+        }
+
+        public string NextText
+        {
+            get { return ConfigConstants.E1to4_NextText; }
+        }
+
+        public Thickness PagePadding
+        {
+            get { return ConfigConstants.E1to4_PagePadding; }
+        }
+
+        public virtual double MessageFontSize
+        {
+            get { return ConfigConstants.E7_MessageFontSize; }
+        }
+
+        /// <summary>
+        /// E7 (and E6) lead on to E3, so they take E3's row spacing.
+        /// </summary>
+        public int TopGridRowSpacing => ConfigConstants.E3_TopGridRowSpacing;
+
+        public string Message
+        {
+            set
+            {
+                _message = value;
+                // Raised on every assignment, even when the text is unchanged, so bound views
+                // refresh each time. The null check covers the case where no view has subscribed
+                // yet.
+                if (PropertyChanged != null)
+                {
+                    PropertyChanged(this, new PropertyChangedEventArgs("Message"));
+                }
+            }
+            get { return _message; }
+        }
+
+        public event PropertyChangedEventHandler PropertyChanged;
     }
 }

@@ -234,7 +234,7 @@ namespace dNav.Screens.BGReading
                 {
                     SetTransOutReason(LEFT_WHY.Next, "OnNextPressedAsync", "PushAsync-ing E7");
                     // COMING FROM HISTORY RECALC
-                    DosageUpdatedPage E7 = new DosageUpdatedPage(navPageForE1toE4, glucoseEntryModel, isComeFromHistoryRecalc: true);
+                    DosageUpdatedPage E7 = new DosageUpdatedPage(navPageForE1toE4, glucoseEntryModel, TimeoutTakesUserToSummary: true);
                     // 2021-0929-0937 Wrapping the next 2 lines because we see exception "java.lang.SecurityException: Rejecting package <app package>; Unknown calling package:"
                     //   which we believe is because PushAsync raises INavigatedFrom interface in current active page (stops keyboard) while
                     //   code continues executing other things. Specifically, we believe doing RemovePage() right after PushAsync is causing the

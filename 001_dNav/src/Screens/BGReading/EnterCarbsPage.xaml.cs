@@ -76,7 +76,7 @@ namespace dNav.Screens.BGReading
         void OnTapGestureRecognizerTapped(object sender, EventArgs args)
         {
             ((App)App.Current).FormTimeout_ResetTimer(App.FORMS_WITH_TIMEOUT.E2_5,
-                                         ConfigConstants.All_ThreeMinutesInSeconds, 0,
+                                         Constants.E1E2E2_5E5TimeoutInSeconds, 0,
                                          this.AppSaysIHaveTimedOut);
         }
         //=========================================================
@@ -106,7 +106,7 @@ namespace dNav.Screens.BGReading
                     HasBackButton = true,
                     ContainingNavigation = navPageForE1toE4,
                     E1to7IAm = App.FORMS_WITH_TIMEOUT.E2_5_HELP,
-                    SimulateBackAfterTheseNumSeconds = ConfigConstants.All_ThreeMinutesInSeconds,
+                    SimulateBackAfterTheseNumSeconds = Constants.E1E2E2_5E5TimeoutInSeconds,
                     TellCallerThatBackWaSimulated = backWasSimulated
                 }, Constants.AnimatedTransitionsBetweenScreens);
 
@@ -147,7 +147,7 @@ namespace dNav.Screens.BGReading
                         {
                             carbsEntry.Focus();
                             ((App)App.Current).FormTimeout_StartTimer(App.FORMS_WITH_TIMEOUT.E2_5,
-                                                                     ConfigConstants.All_ThreeMinutesInSeconds, 0,
+                                                                     Constants.E1E2E2_5E5TimeoutInSeconds, 0,
                                                                      this.AppSaysIHaveTimedOut);
                         }
                     }
@@ -169,7 +169,7 @@ namespace dNav.Screens.BGReading
                         else
                         {
                             ((App)App.Current).FormTimeout_StartTimer(App.FORMS_WITH_TIMEOUT.E2_5,
-                                                                    ConfigConstants.All_ThreeMinutesInSeconds, 0,
+                                                                    Constants.E1E2E2_5E5TimeoutInSeconds, 0,
                                                                     this.AppSaysIHaveTimedOut);
                         }
                     }
@@ -178,7 +178,7 @@ namespace dNav.Screens.BGReading
                 case LEFT_WHY.Next:
                     {
                         ((App)App.Current).FormTimeout_StartTimer(App.FORMS_WITH_TIMEOUT.E2_5,
-                                                                 ConfigConstants.All_ThreeMinutesInSeconds, 0,
+                                                                 Constants.E1E2E2_5E5TimeoutInSeconds, 0,
                                                                  this.AppSaysIHaveTimedOut);
                         carbsEntry.Focus();
                     }
@@ -270,7 +270,7 @@ namespace dNav.Screens.BGReading
             if (_transOutReason == LEFT_WHY.StayingHere) 
             {         
                 ((App)App.Current).FormTimeout_ResetTimer(App.FORMS_WITH_TIMEOUT.E2_5,
-                                             ConfigConstants.All_ThreeMinutesInSeconds, 0, 
+                                             Constants.E1E2E2_5E5TimeoutInSeconds, 0, 
                                              this.AppSaysIHaveTimedOut);
             }
         }
@@ -280,7 +280,7 @@ namespace dNav.Screens.BGReading
             if (_transOutReason == LEFT_WHY.StayingHere) 
             {         
                 ((App)App.Current).FormTimeout_ResetTimer(App.FORMS_WITH_TIMEOUT.E2_5,
-                                             ConfigConstants.All_ThreeMinutesInSeconds, 0, 
+                                             Constants.E1E2E2_5E5TimeoutInSeconds, 0, 
                                              this.AppSaysIHaveTimedOut);
             }
             ParseCarbs();
@@ -294,7 +294,7 @@ namespace dNav.Screens.BGReading
             if (_transOutReason == LEFT_WHY.StayingHere) 
             {         
                 ((App)App.Current).FormTimeout_ResetTimer(App.FORMS_WITH_TIMEOUT.E2_5,
-                                             ConfigConstants.All_ThreeMinutesInSeconds, 0, 
+                                             Constants.E1E2E2_5E5TimeoutInSeconds, 0, 
                                              this.AppSaysIHaveTimedOut);
             }
             ParseCarbs();

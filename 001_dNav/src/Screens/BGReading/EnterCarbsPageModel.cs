@@ -28,6 +28,12 @@ namespace dNav.Screens.BGReading
         public double CarbsErrorSpacingMessageFontSize => ConfigConstants.E25_CarbsErrorMsgSpacingFontSize;
         public bool SpacingMessageIsVisible => ConfigConstants.E25_CarbsSpacingMsgIsVisible;
 
+        /// <summary>
+        /// Carbs are always typed here, even for a reading pushed from the cloud, which sends no
+        /// carbs to this screen.
+        /// </summary>
+        public bool IsEditingEnabled => true;
+
         private string _progressBar;
         public string ProgressBar
         {

@@ -27,9 +27,9 @@ namespace dNav.Screens.BGReading
             // ConfigConstants.E1to4_ProgressBarImages is set (to "_green") or blank (default, which equals
             // no special progress edits). 
             //
-            var numSteps = regimen == Regimen.SensorAugmented ? 5 : 4;
+            var numSteps = regimen == Regimen.Regimen4 ? 5 : 4;
 
-            // The step count comes only from the regimen: SensorAugmented has 5 steps and every
+            // The step count comes only from the regimen: regimen 4 (carbs) has 5 steps and every
             // other regimen has 4.
             if (numSteps == 4)
             {
@@ -78,39 +78,16 @@ namespace dNav.Screens.BGReading
             //
             var hasNonZeroDoseAmount = false;
 
-            // Only SensorAugmented tracks carbs, so for every other regimen this stays false and
-            // no carb suffix is ever added.
-            var hasCorrectionCarbAmount = (regimen == Regimen.SensorAugmented) && 
-                                          (eventType == PatientHistoryEventType.FourStepBGReadingCorrectingHigh ||
-                                           eventType == PatientHistoryEventType.FourStepBolus ||
-                                           eventType == PatientHistoryEventType.FourStepBolusCorrectingHigh);
+            // Only regimen 4 counts carbs, at its meals, so for every other regimen this stays
+            // false and no carb suffix is ever added.
+            var hasCorrectionCarbAmount = (regimen == Regimen.Regimen4) && 
+                                          (eventType == PatientHistoryEventType.Breakfast ||
+                                           eventType == PatientHistoryEventType.Lunch ||
+                                           eventType == PatientHistoryEventType.Dinner);
 
-            // Any regimen not listed here leaves the dose flag false, which selects the "_no_dose"
+            // The regimen's dosing events add to the dose; any other event selects the "_no_dose"
             // image.
-            switch(regimen)
-            {
-                case Regimen.BasalBolus:
-                    // only the correction event adds to the dose
-                    hasNonZeroDoseAmount = (eventType == PatientHistoryEventType.FourStepBGReadingCorrectingHigh);
-                    break;
-
-                case Regimen.PreMixed:
-                    // both the correction and bolus events add to the dose
-                    hasNonZeroDoseAmount = (eventType == PatientHistoryEventType.FourStepBGReadingCorrectingHigh ||
-                                            eventType == PatientHistoryEventType.FourStepBolusCorrectingHigh);
-                    break;
-
-                // Both pump regimens share one rule; only the low-treating event without a high
-                // correction yields no dose.
-                case Regimen.InsulinPump:
-                case Regimen.SensorAugmented:
-                    // all the remaining events EXCEPT the two "low" events add to the dose
-                    hasNonZeroDoseAmount = (eventType == PatientHistoryEventType.FourStepBGReadingCorrectingHigh ||
-                                            eventType == PatientHistoryEventType.FourStepBolus ||
-                                            eventType == PatientHistoryEventType.FourStepBolusCorrectingHigh ||
-                                            eventType == PatientHistoryEventType.FourStepBGReadingCorrectingHighTreatingLow);
-                    break;
-            }
+            hasNonZeroDoseAmount = Constants.IsDosingEventForRegimen(eventType, regimen);
 
             //  override the dose amount if the item is a low glucose item, since in that case the dose will always be zero
             //
@@ -119,17 +96,17 @@ namespace dNav.Screens.BGReading
             // establish the total number of steps possible, given the therapy regimen, which we need
             // in order to get the appropriate image name
             //
-            var numSteps = (regimen == Regimen.SensorAugmented) ? 5 : 4;
+            var numSteps = (regimen == Regimen.Regimen4) ? 5 : 4;
 
             // determine whether the two types of optional graphics will need to be overriden, resulting
             // in the use of a different image (with a suffix)
             //
 			var noDoseSuffix = hasNonZeroDoseAmount ? "" : "_no_dose";
-			// Carb suffix applies only to the 5-step SensorAugmented flow, and a low glucose
+			// Carb suffix applies only to the 5-step regimen 4 flow, and a low glucose
 			// always drops carbs even for a correcting or bolus event. Suffixes join in the order
-			// carbs, dose, colour, so a low FourStepBolus at step 3 with "greenbaradjust" gives
+			// carbs, dose, colour, so a low breakfast at step 3 with "greenbaradjust" gives
 			// "progress_bar_step_3_of_5_no_carbs_no_dose__greenbaradjust".
-			var noCarbSuffix = ((regimen == Regimen.SensorAugmented) && 
+			var noCarbSuffix = ((regimen == Regimen.Regimen4) && 
                                 (!hasCorrectionCarbAmount || isLowGlucose)) ? "_no_carbs" : "";
             
 			var progressBarColorVariant = "";

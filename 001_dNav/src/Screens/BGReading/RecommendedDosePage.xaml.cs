@@ -1,7 +1,7 @@
 #nullable enable
 
 using System;
-using dNav.Algolibrary;
+using dNav.Common.Enums;
 using dNav.Common.Models;
 using dNav.Database;
 using dNav.Model;
@@ -56,9 +56,9 @@ namespace dNav.Screens.BGReading
 
             pageModel = BindingContext as RecommendedDosePageModel;
             Padding = pageModel.PagePadding;
-            // Regimen A has one more step before this screen, which is why this screen is step 4
+            // Regimen 4 has one more step (carbs) before this screen, which is why this screen is step 4
             // there and step 3 otherwise.
-            int regimenStep = glucoseEntryModel.Regimen == Regimen.A ? 4 : 3;
+            int regimenStep = glucoseEntryModel.Regimen == Regimen.Regimen4 ? 4 : 3;
             pageModel.ProgressBar = ProgressBarHelper.GetProgressBarForSteps2Thru5(regimenStep, glucoseEntryModel.Regimen, glucoseEntryModel.EntryEvent, false);
             pageModel.TitleText = String.Format(ConfigConstants.E3_Title, ConfigConstants.GetConfigifiedStringNameForEvent(glucoseEntryModel.EntryEvent));
 

@@ -35,7 +35,7 @@ namespace dNav.Screens.BGReading
 
         private static readonly string CLASS = "SelectEventPage";
 
-        protected readonly ValueWrapper<bool> backWasSimulated = new ValueWrapper<bool>(defaultValue: false);
+        protected readonly ValueWrapper<bool> backWasSimulated = new ValueWrapper<bool>(value: false);
 
         // Navigation page holding the E1 to E4 screens of this workflow.
         private readonly NavigationPage navPageForE1toE4;
@@ -175,15 +175,15 @@ namespace dNav.Screens.BGReading
             breakfast    = StackLayoutForEvent(PatientHistoryEventType.Breakfast);
             lunch        = StackLayoutForEvent(PatientHistoryEventType.Lunch);
             dinner       = StackLayoutForEvent(PatientHistoryEventType.Dinner);
-            bedtime     = StackLayoutForEvent(PatientHistoryEventType.BedTime);
-            nighttime    = StackLayoutForEvent(PatientHistoryEventType.NightTime);
-            other  = StackLayoutForEvent(PatientHistoryEventType.OtherTime);
+            bedtime     = StackLayoutForEvent(PatientHistoryEventType.Bedtime);
+            nighttime    = StackLayoutForEvent(PatientHistoryEventType.Night);
+            other  = StackLayoutForEvent(PatientHistoryEventType.Other);
 
             // A regimen not listed here gets no rows and no default selection, so EntryEvent keeps
             // whatever value it already had.
             switch (regimen)
             {
-                case Regimen.ApidraLantus:
+                case Regimen.Regimen1:
                     CreateRowDefinitionsForGrid(grid: grid, howMany: 4);
                     AddViewToGridAtRowAndColumn(view: breakfast, grid: grid, row: 0, column: 1);
                     AddViewToGridAtRowAndColumn(view: bedtime,  grid: grid, row: 1, column: 1);
@@ -195,7 +195,7 @@ namespace dNav.Screens.BGReading
                     SelectDefaultEventReg1(breakfast: breakfast, bedtime: bedtime, nighttime: nighttime, other: other);
 
                     break;
-                case Regimen.IndiaChina:
+                case Regimen.Regimen2:
                     CreateRowDefinitionsForGrid(grid: grid, howMany: 4);
                     AddViewToGridAtRowAndColumn(view: breakfast, grid: grid, row: 0, column: 1);
                     AddViewToGridAtRowAndColumn(view: dinner, grid: grid, row: 1, column: 1);
@@ -205,8 +205,8 @@ namespace dNav.Screens.BGReading
                     SelectDefaultEventReg2(breakfast: breakfast, dinner: dinner, nighttime: nighttime, other: other);
 
                     break;
-                case Regimen.ApidraLantusTid:
-                case Regimen.ApidraLispro:
+                case Regimen.Regimen4:
+                case Regimen.Regimen3:
                     CreateRowDefinitionsForGrid(grid: grid, howMany: 6);
                     AddViewToGridAtRowAndColumn(view: breakfast, grid: grid, row: 0, column: 1);
                     AddViewToGridAtRowAndColumn(view: lunch, grid: grid, row: 1, column: 1);
@@ -456,7 +456,7 @@ namespace dNav.Screens.BGReading
             // This runs on every appearance, including a return from a later screen, so the stored
             // entry is removed and the E2 step is recorded again each time.
             glucoseEntryModel.DeleteFromDatabase();
-            glucoseEntryModel.AddScreenToSequence(c:'2');
+            glucoseEntryModel.AddScreenToSequence(screenCode:'2');
             glucoseEntryModel.UpdateStatusOfPushedBG(PushToPhoneStatusXTRA.E2);  // Sets the PushedBG.PushedToPhoneStatus
 
             // -----------------------------------------------------------------------------------------
@@ -478,13 +478,13 @@ namespace dNav.Screens.BGReading
                         case PatientHistoryEventType.Dinner:
                             SelectedEventStackLayout = dinner;
                             break;
-                        case PatientHistoryEventType.BedTime:
+                        case PatientHistoryEventType.Bedtime:
                             SelectedEventStackLayout = bedtime;
                             break;
-                        case PatientHistoryEventType.NightTime:
+                        case PatientHistoryEventType.Night:
                             SelectedEventStackLayout = nighttime;
                             break;
-                        case PatientHistoryEventType.OtherTime:
+                        case PatientHistoryEventType.Other:
                             SelectedEventStackLayout = other;
                             break;
                     }
@@ -604,7 +604,7 @@ namespace dNav.Screens.BGReading
                 isNavigating = true;
 
                 ((App)Application.Current).FormTimeout_CancelTimer(App.FORMS_WITH_TIMEOUT.E2); // Cancel the timer while on the help page.
-                glucoseEntryModel.AddScreenToSequence(c: 'h');
+                glucoseEntryModel.AddScreenToSequence(screenCode: 'h');
                 glucoseEntryModel.UpdateStatusOfPushedBG(PushToPhoneStatusXTRA.E2_Help);  // Sets the PushedBG.PushedToPhoneStatus
 
                 // Cleared before each push so a flag left from an earlier help visit does not send
@@ -780,7 +780,7 @@ namespace dNav.Screens.BGReading
                     // =================================================================
                     if (glucoseEntryModel.Glucose < 60)
                     {
-                        glucoseEntryModel.AddScreenToSequence(c: 'g');
+                        glucoseEntryModel.AddScreenToSequence(screenCode: 'g');
                         SetTransOutReason(why: LEFT_WHY.Next, ME: "OnNextPressedAsync", extraDebug: "PushAsync-ing E5");
                         await MainThread.InvokeOnMainThreadAsync(async () =>
                         {
@@ -808,7 +808,7 @@ namespace dNav.Screens.BGReading
                     // =================================================================         
                     // CASE 1: Meal event on a regimen that counts carbs
                     // =================================================================
-                    else if (regimen == Regimen.ApidraLantusTid &&
+                    else if (regimen == Regimen.Regimen4 &&
                         (eventType == PatientHistoryEventType.Breakfast ||
                          eventType == PatientHistoryEventType.Lunch ||
                          eventType == PatientHistoryEventType.Dinner))
@@ -863,7 +863,7 @@ namespace dNav.Screens.BGReading
                         else
                         {
                             SetTransOutReason(why: LEFT_WHY.Next, ME: "OnNextPressedAsync", extraDebug: "PushAsync-ing E3");
-                            RecommendedDosePage E3 = new RecommendedDosePage(navPageForE1toE4, glucoseEntryModel, defaultHourOffset: 0);
+                            RecommendedDosePage E3 = new RecommendedDosePage(navPageForE1toE4, glucoseEntryModel, secondsIntoTimer: 0);
                             await MainThread.InvokeOnMainThreadAsync(async () =>
                             {
                                 await navPageForE1toE4.PushAsync(E3, Constants.AnimatedTransitionsBetweenScreens); 

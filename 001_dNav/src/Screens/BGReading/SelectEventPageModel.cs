@@ -1,4 +1,3 @@
-using dNav.Resx;
 using Xamarin.Forms;
 
 namespace dNav.Screens.BGReading

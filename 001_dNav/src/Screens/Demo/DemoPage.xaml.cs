@@ -8,8 +8,6 @@ using dNav.Common;
 using dNav.Network;
 using System.Threading.Tasks;
 using dNav.Screens._NavStarter;
-using dNav.Meta;
-using dNav.DataDecoding;
 
 namespace dNav.Screens.Demo
 {

@@ -8,7 +8,6 @@ using dNav.Common.Models;
 using dNav.Database;
 using dNav.Interfaces;
 using dNav.Network;
-using dNav.Screens.LearnMore;
 using Lanvilor.dNav.Interfaces.General;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -16,6 +15,7 @@ using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using Xamarin.Forms.Xaml;
 using dNavDatabase = dNav.Database.dNavDatabase;
 using MainThread = Xamarin.Essentials.MainThread;
+using NavigationPage = Xamarin.Forms.NavigationPage;
 using Page = Xamarin.Forms.Page;
 using Vibration = Xamarin.Essentials.Vibration;
 
@@ -498,20 +498,20 @@ namespace dNav.Screens.Installation {
 
                 switch (idf.Regimen)
                 {
-                    case Regimen.One:
+                    case Regimen.Regimen1:
                         idf.LongActingInsulinDrugType = prescriptionDTO.R1_BasalDrug1up.GetValueOrDefault();
                         // Dose, ratio and factor values are narrowed to short, and missing values
                         // become 0.
                         idf.LongActingDose = (short) prescriptionDTO.R1_DailyDoseUnits.GetValueOrDefault();
                         break;
 
-                    case Regimen.Two:
+                    case Regimen.Regimen2:
                         idf.PremixedInsulinDrugType = prescriptionDTO.R2_PreMixedDrug1up.GetValueOrDefault();
                         idf.BreakfastDose = (short) prescriptionDTO.R2_BkDoseUnits.GetValueOrDefault();
                         idf.DinnerDose = (short) prescriptionDTO.R2_DinDoseUnits.GetValueOrDefault();
                         break;
 
-                    case Regimen.Three:
+                    case Regimen.Regimen3:
                         idf.LongActingInsulinDrugType = prescriptionDTO.R3_BasalDrug1up.GetValueOrDefault();
                         idf.LongActingDose = (short) prescriptionDTO.R3_BasalDoseUnits.GetValueOrDefault();
                         idf.ShortActingInsulinDrugType = prescriptionDTO.R3_BolusDrug1up.GetValueOrDefault();
@@ -521,7 +521,7 @@ namespace dNav.Screens.Installation {
                         idf.CorrectionFactor = (short) prescriptionDTO.R3_CorrectionFactor.GetValueOrDefault();
                         break;
 
-                    case Regimen.Four:
+                    case Regimen.Regimen4:
                         idf.LongActingInsulinDrugType = prescriptionDTO.R4_BasalDrug1up.GetValueOrDefault();
                         idf.LongActingDose = (short) prescriptionDTO.R4_BasalDoseUnits.GetValueOrDefault();
                         idf.ShortActingInsulinDrugType = prescriptionDTO.R4_BolusDrug1up.GetValueOrDefault();

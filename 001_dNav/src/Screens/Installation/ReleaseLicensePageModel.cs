@@ -33,6 +33,11 @@ namespace dNav.Screens.Installation
 
         public string ReleaseLicenseButtonText { get; private set; }
 
+        /// <summary>
+        /// The installed configuration is the selected one here, so its entries are always on.
+        /// </summary>
+        public bool IsAConfigSelected => true;
+
         public string LicenseKey
         {
             get

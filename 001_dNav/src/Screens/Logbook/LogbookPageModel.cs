@@ -102,39 +102,18 @@ namespace dNav.Screens.Logbook
                 string insulinText = string.Format(ConfigConstants.Logbook_InsulinFormat, phe.InsulinDose);
                 string bgUnitText = ConfigConstants.All_BGUnitText;
 
-                // Carbs show only for INS4 bolus-type events; any other regimen or event blanks
+                // Carbs show only for regimen 4 meal events; any other regimen or event blanks
                 // them even when Carbs is above zero.
-                if (phe.Regimen != Regimen.INS4 ||
-                    (phe.EventType != EventType.INS_BOLUS &&
-                        phe.EventType != EventType.INS_CORR_BOLUS &&
-                        phe.EventType != EventType.INS_BOLUS_CARBS_BG)) {
+                if (phe.Regimen != Regimen.Regimen4 ||
+                    (phe.EventType != PatientHistoryEventType.Breakfast &&
+                        phe.EventType != PatientHistoryEventType.Lunch &&
+                        phe.EventType != PatientHistoryEventType.Dinner)) {
                     carbText = "";
                 }
 
-                // These two events never show a dose, whatever the regimen.
-                if (phe.EventType == EventType.INS_NO_DOSE || phe.EventType == EventType.INS_CORR_ONLY) {
+                // Only the regimen's dosing events show a dose.
+                if (!Constants.IsDosingEventForRegimen(phe.EventType, phe.Regimen)) {
                     insulinText = "";
-                }
-
-                // Per regimen only certain events show a dose; regimens not listed keep the dose
-                // text unless blanked above.
-                switch (phe.Regimen) {
-                    case Regimen.INS1:
-                        if (phe.EventType != EventType.INS_BOLUS) {
-                            insulinText = "";
-                        }
-                        break;
-                    case Regimen.INS2:
-                        if (phe.EventType != EventType.INS_BOLUS && phe.EventType != EventType.INS_CORR_BOLUS) {
-                            insulinText = "";
-                        }
-                        break;
-                    case Regimen.INS3: case Regimen.INS4:
-                        if (phe.EventType != EventType.INS_BOLUS && phe.EventType != EventType.INS_CORR_BOLUS &&
-                            phe.EventType != EventType.INS_BOLUS_CARBS_BG && phe.EventType != EventType.INS_BASAL) {
-                            insulinText = "";
-                        }
-                        break;
                 }
 
                 // Every row template gets the same arguments in order: {0} date, {1} glucose, {2}

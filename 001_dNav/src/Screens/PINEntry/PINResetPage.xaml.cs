@@ -131,7 +131,7 @@ namespace dNav.Screens.PINEntry
 
         private async Task ClearPINReset()
         {
-            ApiResponse<bool> apiResponse = await BackendHelper.AttemptPostClearPINResetAsync(user.LanvilorID);
+            ApiResponse apiResponse = await BackendHelper.AttemptPostClearPINResetAsync(user.LanvilorID);
             if (apiResponse.Success == false)
             {
                 var METHOD = "ClearPINReset";

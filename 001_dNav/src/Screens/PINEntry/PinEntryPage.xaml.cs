@@ -177,7 +177,7 @@ namespace dNav.Screens.PINEntry
 
         private async Task ClearPINReset()
         {
-            ApiResponse<bool> response = await BackendHelper.AttemptPostClearPINResetAsync(user.LanvilorID);
+            ApiResponse response = await BackendHelper.AttemptPostClearPINResetAsync(user.LanvilorID);
            
             if (!response.Success)
             {

@@ -1,12 +1,10 @@
 using System;
-using Lanvilor.DTO;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using static dNav.Common.Models.PushPrescriptionDTO;
 using dNav.Common.Models;
 using dNav.Database;
 using dNav.Network;
-using dNav.ViewModels.Prescription;
 using dNav.TitrationIntegrationHelper;
 using dNav.Interfaces;
 
@@ -14,6 +12,8 @@ namespace dNav.Screens.Prescription
 {
     public partial class ConfirmPrescriptionPage : ContentPage
     {
+        private const int BIT = UserDTO.LOGBIT_ProcessPushedIDF;
+        private readonly string CLASS = "ConfirmPrescriptionPage";
         NavigationPage navPageForPushedIDF;
         ConfirmPrescriptionPageModel pageModel;
         readonly string confirmationCode;
@@ -149,7 +149,7 @@ namespace dNav.Screens.Prescription
                     ConfirmationCode = this.pageModel.ConfirmationCode,
                     Accept = true
                 };
-                PostPrescriptionResponse resp = await BackendHelper.AttemptPostPrescriptionAsync(App.Database.GetUserDemographic().LanvilorID,
+                ApiResponse resp = await BackendHelper.AttemptPostPrescriptionAsync(App.Database.GetUserDemographic().LanvilorID,
                                                                                                  idf.PushPrescription1up,
                                                                                                  dto);
                 if (resp.Success)
@@ -182,7 +182,7 @@ namespace dNav.Screens.Prescription
                     ConfirmationCode = confirmationCode,
                     Accept = false
                 };
-                PostPrescriptionResponse resp = await BackendHelper.AttemptPostPrescriptionAsync(App.Database.GetUserDemographic().LanvilorID,
+                ApiResponse resp = await BackendHelper.AttemptPostPrescriptionAsync(App.Database.GetUserDemographic().LanvilorID,
                                                                                                  idf.PushPrescription1up,
                                                                                                  dto);
                 if (resp.Success)

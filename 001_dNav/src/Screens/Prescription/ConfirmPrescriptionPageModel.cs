@@ -238,7 +238,7 @@ namespace dNav.Screens.Prescription
                     return "";
                 }
 
-                if ((CurrentPrescription.Regimen != Regimen.AID_Basal) && (CurrentPrescription.Regimen != Regimen.AID_Basal_Bolus))
+                if ((CurrentPrescription.Regimen != Regimen.Regimen3) && (CurrentPrescription.Regimen != Regimen.Regimen4))
                 {
                     return "";
                 }
@@ -335,28 +335,28 @@ namespace dNav.Screens.Prescription
         }
 
         /// <summary>
-        /// Regimen flags 1 to 4 map to PFD_Basal, PFD_Basal_Bolus, AID_Basal and AID_Basal_Bolus.
+        /// Regimen flags 1 to 4 map to Regimen1 to Regimen4.
         /// At most one of them is true. All of them are false while the prescription is hidden or
         /// null.
         /// </summary>
         public bool IsRegimen1Visible
         {
-            get { return _isPrescriptionVisible && CurrentPrescription != null && CurrentPrescription.Regimen == Regimen.PFD_Basal; }
+            get { return _isPrescriptionVisible && CurrentPrescription != null && CurrentPrescription.Regimen == Regimen.Regimen1; }
         }
 
         public bool IsRegimen2Visible
         {
-            get { return _isPrescriptionVisible && CurrentPrescription != null && CurrentPrescription.Regimen == Regimen.PFD_Basal_Bolus; }
+            get { return _isPrescriptionVisible && CurrentPrescription != null && CurrentPrescription.Regimen == Regimen.Regimen2; }
         }
 
         public bool IsRegimen3Visible
         {
-            get { return _isPrescriptionVisible && CurrentPrescription != null && CurrentPrescription.Regimen == Regimen.AID_Basal; }
+            get { return _isPrescriptionVisible && CurrentPrescription != null && CurrentPrescription.Regimen == Regimen.Regimen3; }
         }
 
         public bool IsRegimen4Visible
         {
-            get { return _isPrescriptionVisible && CurrentPrescription != null && CurrentPrescription.Regimen == Regimen.AID_Basal_Bolus; }
+            get { return _isPrescriptionVisible && CurrentPrescription != null && CurrentPrescription.Regimen == Regimen.Regimen4; }
         }
 
         private bool _isPrescriptionVisible;
@@ -383,16 +383,16 @@ namespace dNav.Screens.Prescription
                     // already read false for this prescription.
                     switch (CurrentPrescription.Regimen)
                     {
-                        case Regimen.PFD_Basal:
+                        case Regimen.Regimen1:
                             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("IsRegimen1Visible"));
                             break;
-                        case Regimen.PFD_Basal_Bolus:
+                        case Regimen.Regimen2:
                             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("IsRegimen2Visible"));
                             break;
-                        case Regimen.AID_Basal:
+                        case Regimen.Regimen3:
                             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("IsRegimen3Visible"));
                             break;
-                        case Regimen.AID_Basal_Bolus:
+                        case Regimen.Regimen4:
                             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("IsRegimen4Visible"));
                             break;
                         default:

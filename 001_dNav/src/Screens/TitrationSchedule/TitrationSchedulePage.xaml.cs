@@ -45,7 +45,7 @@ namespace dNav.Screens.TitrationSchedule
                 // A regimen not listed here leaves the text empty.
                 switch (currentIDF.Regimen)
                 {
-                    case Regimen.Regimen_1:
+                    case Regimen.Regimen1:
 
                         // Find returns null when no basal entry matches, and the next line would
                         // then throw.
@@ -57,7 +57,7 @@ namespace dNav.Screens.TitrationSchedule
                         regimentSpecificText = string.Format(ConfigConstants.Treat_Reg1Text, name, longDrug.Name);
                         break;
 
-                    case Regimen.Regimen_2:
+                    case Regimen.Regimen2:
 
                         premixedDB = App.Database.GetAllPreMixedDrugs().Find(d => d.PreMixedDrug1up == currentIDF.PremixedInsulinDrugType);
                         premixedDrug = GetDrug(premixedDB.Drug1up);
@@ -66,7 +66,7 @@ namespace dNav.Screens.TitrationSchedule
 
                         break;
 
-                    case Regimen.Regimen_3:
+                    case Regimen.Regimen3:
 
                         longDB = App.Database.GetAllBasalDrugs().Find(d => d.BasalDrug1up == currentIDF.LongActingInsulinDrugType);
                         shortDB = App.Database.GetAllBolusDrugs().Find(d => d.BolusDrug1up == currentIDF.ShortActingInsulinDrugType);
@@ -77,7 +77,7 @@ namespace dNav.Screens.TitrationSchedule
 
                         break;
 
-                    case Regimen.Regimen_4:
+                    case Regimen.Regimen4:
 
                         longDB = App.Database.GetAllBasalDrugs().Find(d => d.BasalDrug1up == currentIDF.LongActingInsulinDrugType);
                         shortDB = App.Database.GetAllBolusDrugs().Find(d => d.BolusDrug1up == currentIDF.ShortActingInsulinDrugType);

@@ -1,6 +1,6 @@
 using dNav.Screens.Installation;
 using System;
-
+using System.Collections.Generic;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
@@ -116,9 +116,9 @@ namespace dNav.Screens.UserProfile
                 UserDemographic user = db.GetUserDemographic();
                 string msg;
 
-                IDFDataList idfs = db.GetUnsyncedIDFs();
+                List<IDF> idfs = db.GetUnsyncedIDFs();
                 int numIDFs = idfs.Count;
-                PHEDataList phes = db.GetUnsyncedPHEs();
+                List<PHE> phes = db.GetUnsyncedPHEs();
                 int numPHEs = phes.Count;
 
                 // Unregistering is refused while any dose (IDF) or event (PHE) record is unsynced,
