@@ -1,9 +1,6 @@
 using Android.App;
 using Android.Content;
-using Android.Graphics;
-using Android.Media;
 using Android.OS;
-using AndroidX.Core.App;
 using dNav.Droid;
 using Firebase.Messaging;
 using System.Text;

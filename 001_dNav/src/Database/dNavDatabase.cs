@@ -1904,7 +1904,7 @@ namespace dNav.Database
             }
         }
 
-        public static string BackendWebServiceEndpoint { get { return ""; } }
+        public static string BackendWebServiceEndpoint { get { return GetDatabaseInstance()?.GetWebServiceEndpointsConfig()?.BackendWebServiceAPI ?? ""; } }
         public static dNavDatabase GetDatabaseInstance()
         {
             string CLASS = "dNavDatabase";

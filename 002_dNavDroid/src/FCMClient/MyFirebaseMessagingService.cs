@@ -1,7 +1,6 @@
 using Android.App;
 using Android.Content;
 using Android.OS;
-using AndroidX.Core.App;
 using Firebase.Messaging;
 using System;
 using System.Collections.Generic;

@@ -1,0 +1,180 @@
+// Stand-in for the phone: it creates MainActivity and starts it as Android does, then shows the
+// current page as text and takes typed commands from standard input, one per line.
+using Android.App;
+using dNav.Droid;
+using dNav.Droid.FCMClient;
+using Firebase.Messaging;
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+using Xamarin.Forms.Platform.Android;
+
+namespace Phone
+{
+    public static class Program
+    {
+        private const string Help = "commands: tap WHAT | type WHAT TEXT | pick WHAT ITEM | toggle WHAT | answer BUTTON | back | menu | sleep | resume | wait SECONDS | push TEXT | token TEXT | quit";
+        private static MainActivity activity;
+
+        public static int Main()
+        {
+            UiThread ui = UiThread.Main;
+            ui.Invoke(() =>
+            {
+                activity = new MainActivity();
+                activity.PerformCreate(null);
+                activity.PerformStart();
+                activity.PerformResume();
+            });
+            ui.WaitIdle();
+            Console.WriteLine(ui.Invoke(Screen.Render));
+
+            string line;
+            while ((line = Console.ReadLine()) != null)
+            {
+                line = line.Trim();
+                if (line.Length == 0 || line.StartsWith("#")) continue;
+                Console.WriteLine("> " + line);
+                if (line == "quit") break;
+                try
+                {
+                    Run(line);
+                }
+                catch (Exception e)
+                {
+                    Console.WriteLine("! " + (e.InnerException ?? e).Message);
+                }
+                ui.WaitIdle();
+                Console.WriteLine(ui.Invoke(Screen.Render));
+            }
+            return 0;
+        }
+
+        private static void Run(string line)
+        {
+            string[] parts = line.Split(' ', 2);
+            string verb = parts[0];
+            string rest = parts.Length > 1 ? parts[1] : "";
+            UiThread ui = UiThread.Main;
+            switch (verb)
+            {
+                case "tap": ui.Invoke(() => Tap(rest)); break;
+                case "type": ui.Invoke(() => TypeInto(rest)); break;
+                case "pick": ui.Invoke(() => Pick(rest)); break;
+                case "toggle": ui.Invoke(() => { var s = (Switch)Found(rest).Element; s.IsToggled = !s.IsToggled; }); break;
+                case "answer": ui.Invoke(() => Answer(rest)); break;
+                case "back": ui.Invoke(() => activity.OnBackPressed()); break;
+                case "menu": ui.Invoke(() => { var md = PageTracker.OnScreen().OfType<MasterDetailPage>().Last(); md.IsPresented = !md.IsPresented; }); break;
+                case "sleep": ui.Invoke(() => { activity.PerformPause(); activity.PerformStop(); }); break;
+                case "resume": ui.Invoke(() => { activity.PerformRestart(); activity.PerformResume(); }); break;
+                case "wait": Thread.Sleep(TimeSpan.FromSeconds(double.Parse(rest, System.Globalization.CultureInfo.InvariantCulture))); break;
+                case "push": Task.Run(() => new MyFirebaseMessagingService().OnMessageReceived(new RemoteMessage(rest, null))).Wait(); break;
+                case "token": Task.Run(() => new MyFirebaseMessagingService().OnNewToken(rest)).Wait(); break;
+                default: Console.WriteLine(Help); break;
+            }
+        }
+
+        private static Item Found(string what) => Screen.Find(what) ?? throw new ArgumentException($"nothing on screen is '{what}'");
+
+        /// <summary>Splits "WHAT TEXT", where WHAT is the longest prefix that names something on screen.</summary>
+        private static (Item, string) Target(string rest)
+        {
+            string[] words = rest.Split(' ');
+            for (int n = words.Length; n > 0; n--)
+            {
+                Item item = Screen.Find(string.Join(' ', words.Take(n)));
+                if (item != null) return (item, string.Join(' ', words.Skip(n)));
+            }
+            throw new ArgumentException($"nothing on screen is named in '{rest}'");
+        }
+
+        private static void Tap(string what)
+        {
+            Item item = Found(what);
+            switch (item.Element)
+            {
+                case Button b:
+                    if (!b.IsEnabled) throw new InvalidOperationException("that button is disabled");
+                    ((IButtonController)b).SendPressed();
+                    ((IButtonController)b).SendReleased();
+                    ((IButtonController)b).SendClicked();
+                    return;
+                case ToolbarItem t:
+                    ((IMenuItemController)t).Activate();
+                    return;
+                case Cell c:
+                    if (c.Parent is ListView lv)
+                    {
+                        var cells = ((ITemplatedItemsView<Cell>)lv).TemplatedItems;
+                        lv.NotifyRowTapped(0, cells.IndexOf(c), c);
+                    }
+                    else
+                    {
+                        typeof(Cell).GetMethod("OnTapped", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(c, null);
+                    }
+                    return;
+                case View v:
+                    for (Element e = v; e != null; e = e.Parent)
+                    {
+                        if (e is View withGesture && withGesture.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault() is TapGestureRecognizer tap)
+                        {
+                            tap.SendTapped(withGesture);
+                            return;
+                        }
+                    }
+                    throw new InvalidOperationException("nothing happens when that is tapped");
+            }
+        }
+
+        private static readonly BindablePropertyKey IsFocusedKey = (BindablePropertyKey)typeof(VisualElement).GetField("IsFocusedPropertyKey", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).GetValue(null);
+
+        private static void TypeInto(string rest)
+        {
+            (Item item, string text) = Target(rest);
+            var entry = (InputView)item.Element;
+            if (!entry.IsEnabled) throw new InvalidOperationException("that entry is disabled");
+            entry.SetValue(IsFocusedKey, true);
+            entry.Text = text;
+            entry.SetValue(IsFocusedKey, false);
+            (entry as Entry)?.SendCompleted();
+        }
+
+        private static void Pick(string rest)
+        {
+            (Item item, string choice) = Target(rest);
+            switch (item.Element)
+            {
+                case Picker p:
+                    var list = ((System.Collections.IEnumerable)p.ItemsSource ?? p.Items).Cast<object>().ToList();
+                    int index = list.FindIndex(o => item.Text.Contains(choice) && (o?.ToString() == choice || Display(p, o) == choice));
+                    if (index < 0) throw new ArgumentException($"'{choice}' is not an item");
+                    p.SelectedIndex = index;
+                    return;
+                case DatePicker d:
+                    d.Date = DateTime.Parse(choice, System.Globalization.CultureInfo.InvariantCulture);
+                    return;
+                case TimePicker t:
+                    t.Time = TimeSpan.Parse(choice, System.Globalization.CultureInfo.InvariantCulture);
+                    return;
+            }
+        }
+
+        private static string Display(Picker p, object o)
+        {
+            if (p.ItemDisplayBinding is Binding b) return o?.GetType().GetProperty(b.Path)?.GetValue(o)?.ToString();
+            return o?.ToString();
+        }
+
+        private static void Answer(string button)
+        {
+            object alert = PageTracker.Alerts.LastOrDefault() ?? throw new InvalidOperationException("no alert is open");
+            PageTracker.Alerts.Remove(alert);
+            if (alert is AlertArguments a) a.SetResult(button == a.Accept);
+            else ((ActionSheetArguments)alert).SetResult(button);
+        }
+    }
+}
