@@ -23,7 +23,11 @@ namespace dNav.Network
     {                
         private static readonly string EncodedMediaType = "application/json";
 
-        private static readonly string GlobalRegistryEndpoint = "https://globalregistry.example/ServiceRegistry/api/";
+        /// <summary>
+        /// DNAV_GLOBAL_REGISTRY, where it is set, points the registry at another server (such as one
+        /// on this machine); otherwise the fixed URL is used.
+        /// </summary>
+        private static readonly string GlobalRegistryEndpoint = Environment.GetEnvironmentVariable("DNAV_GLOBAL_REGISTRY") ?? "https://globalregistry.example/ServiceRegistry/api/";
         private static readonly string GlobalRegistryMethod = "ServiceRegistry/GetList";
         
         /// <summary>
