@@ -120,3 +120,41 @@ namespace dNav.Tests
         }
     }
 }
+
+namespace dNav.Tests
+{
+    using dNav.Tests.Support;
+    using dNav.TitrationIntegrationWrapper;
+
+    public class TitrationWrapperTests
+    {
+        [Fact]
+        public void CalculateDoseWrapperDosesFromTheStoredPrescriptionAndDrugs()
+        {
+            string home = Installed.Home(Installed.Prescription(Regimen.Regimen3));
+            Installed.WithDatabase(home, db =>
+            {
+                dNav.Database.IDF idf = db.GetMostRecentIDF();
+                Assert.Equal(12, CalculateDoseWrapper.CalculateDose(idf, DateTime.Now, 165, PatientHistoryEventType.Breakfast));
+                idf.ShortActingInsulinDrugType = 999;
+                Assert.Equal(-113, CalculateDoseWrapper.CalculateDose(idf, DateTime.Now, 165, PatientHistoryEventType.Breakfast));
+            });
+        }
+
+        [Fact]
+        public void UpdateDosageWrapperCutsAfterAStoredLowReading()
+        {
+            dNav.Database.IDF prescription = Installed.Prescription(Regimen.Regimen1);
+            string home = Installed.Home(prescription);
+            Installed.WithDatabase(home, db =>
+            {
+                DateTime reading = DateTime.Now.AddHours(-1);
+                db.AddPHE(new dNav.Database.PHE { Timestamp = reading, EventType = PatientHistoryEventType.Breakfast, Glucose = 50, Regimen = Regimen.Regimen1 });
+                var (result, newIdfs) = UpdateDosageWrapper.UpdateDosageInApp(reading.AddSeconds(1));
+                Assert.Equal(1, result);
+                Assert.Equal(18, newIdfs[0].LongActingDose);
+                Assert.Equal(prescription.Timestamp.AddSeconds(1), newIdfs[0].Timestamp);
+            });
+        }
+    }
+}
