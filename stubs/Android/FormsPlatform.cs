@@ -76,6 +76,28 @@ namespace Xamarin.Forms.Platform.Android
         {
             thread = new Thread(Loop) { IsBackground = true, Name = "UI thread" };
             thread.Start();
+            System.Diagnostics.DiagnosticListener.AllListeners.Subscribe(new NetworkWatch(this));
+        }
+
+        private int requestsInFlight;
+
+        /// <summary>Counts the app's web requests in flight, so that waiting for quiet includes them.</summary>
+        private class NetworkWatch : IObserver<System.Diagnostics.DiagnosticListener>, IObserver<KeyValuePair<string, object>>
+        {
+            private readonly UiThread ui;
+            public NetworkWatch(UiThread ui) { this.ui = ui; }
+            public void OnNext(System.Diagnostics.DiagnosticListener listener)
+            {
+                if (listener.Name == "HttpHandlerDiagnosticListener") listener.Subscribe(this, name => name.StartsWith("System.Net.Http.HttpRequestOut"));
+            }
+            public void OnNext(KeyValuePair<string, object> e)
+            {
+                if (e.Key.EndsWith(".Start")) Interlocked.Increment(ref ui.requestsInFlight);
+                if (e.Key.EndsWith(".Stop")) Interlocked.Decrement(ref ui.requestsInFlight);
+                Interlocked.Exchange(ref ui.lastActivityTicks, DateTime.UtcNow.Ticks);
+            }
+            public void OnError(Exception error) { }
+            public void OnCompleted() { }
         }
 
         public bool IsCurrent => Thread.CurrentThread == thread;
@@ -120,7 +142,8 @@ namespace Xamarin.Forms.Platform.Android
         }
 
         /// <summary>
-        /// Waits until the UI thread has had nothing to do for a quiet spell, or the limit passes.
+        /// Waits until the UI thread and the network have had nothing to do for a quiet spell, or
+        /// the limit passes.
         /// </summary>
         public void WaitIdle(int quietMs = 300, int limitMs = 15000)
         {
@@ -128,7 +151,7 @@ namespace Xamarin.Forms.Platform.Android
             while (limit.ElapsedMilliseconds < limitMs)
             {
                 long sinceActivity = (DateTime.UtcNow.Ticks - Interlocked.Read(ref lastActivityTicks)) / TimeSpan.TicksPerMillisecond;
-                if (Volatile.Read(ref busy) == 0 && sinceActivity >= quietMs) return;
+                if (Volatile.Read(ref busy) == 0 && Volatile.Read(ref requestsInFlight) == 0 && sinceActivity >= quietMs) return;
                 Thread.Sleep(20);
             }
         }

@@ -96,9 +96,13 @@ namespace dNav.Tests.Support
                 Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", home);
                 if (!Forms.IsInitialized) Forms.Init(null, null);
                 DependencyService.Register<IDataService, DataService>();
+                DependencyService.Register<IAppVersion, AppVersionHelper>();
                 dNavDatabase db = dNavDatabase.GetDatabaseInstance();
                 try
                 {
+                    // As the app's start does: the user's keys cached, a usage record open.
+                    db.GetUserDemographic();
+                    db.StartUsageCounter();
                     work(db);
                 }
                 finally

@@ -15,11 +15,7 @@ namespace dNav.Tests.Support
 
         public static string Run(string home, string commands, string registryUrl = DeadServer + "registry/")
         {
-            // tests/bin/CONFIG/TFM -> stubs/Phone/bin/CONFIG/TFM
-            var bin = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd('/'));
-            string root = bin.Parent.Parent.Parent.Parent.FullName;
-            string phoneDll = Path.Combine(root, "stubs", "Phone", "bin", bin.Parent.Name, bin.Name, "Phone.dll");
-            var start = new ProcessStartInfo("dotnet", $"\"{phoneDll}\"")
+            var start = new ProcessStartInfo("dotnet", $"\"{StandIn("Phone")}\"")
             {
                 RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false
             };
@@ -33,6 +29,14 @@ namespace dNav.Tests.Support
             var output = process.StandardOutput.ReadToEndAsync();
             if (!process.WaitForExit(180000)) process.Kill(true);
             return output.Result + errors.Result;
+        }
+
+        /// <summary>The built program of a stand-in: tests/bin/CONFIG/TFM -> stubs/NAME/bin/CONFIG/TFM/NAME.dll.</summary>
+        public static string StandIn(string name)
+        {
+            var bin = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd('/'));
+            string root = bin.Parent.Parent.Parent.Parent.FullName;
+            return Path.Combine(root, "stubs", name, "bin", bin.Parent.Name, bin.Name, name + ".dll");
         }
     }
 }
