@@ -107,15 +107,7 @@ namespace Phone
                     ((IMenuItemController)t).Activate();
                     return;
                 case Cell c:
-                    if (c.Parent is ListView lv)
-                    {
-                        var cells = ((ITemplatedItemsView<Cell>)lv).TemplatedItems;
-                        lv.NotifyRowTapped(0, cells.IndexOf(c), c);
-                    }
-                    else
-                    {
-                        typeof(Cell).GetMethod("OnTapped", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(c, null);
-                    }
+                    TapRow(c);
                     return;
                 case View v:
                     for (Element e = v; e != null; e = e.Parent)
@@ -125,9 +117,41 @@ namespace Phone
                             tap.SendTapped(withGesture);
                             return;
                         }
+                        if (e.Parent is Cell row)
+                        {
+                            TapRow(row);
+                            return;
+                        }
                     }
                     throw new InvalidOperationException("nothing happens when that is tapped");
             }
+        }
+
+        /// <summary>A finger on a list or table row: the view under it that reacts, then the row itself.</summary>
+        private static void TapRow(Cell c)
+        {
+            if (c is ViewCell vc && TapGestureIn(vc.View) is (View tapped, TapGestureRecognizer rowTap)) rowTap.SendTapped(tapped);
+            if (c.Parent is ListView lv)
+            {
+                var cells = ((ITemplatedItemsView<Cell>)lv).TemplatedItems;
+                lv.NotifyRowTapped(0, cells.IndexOf(c), c);
+            }
+            else
+            {
+                typeof(Cell).GetMethod("OnTapped", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(c, null);
+            }
+        }
+
+        /// <summary>The first view in this tree that reacts to a tap, as a finger on the row would find it.</summary>
+        private static (View, TapGestureRecognizer)? TapGestureIn(View view)
+        {
+            if (view == null) return null;
+            if (view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault() is TapGestureRecognizer tap) return (view, tap);
+            foreach (View child in (view as Layout)?.Children.OfType<View>() ?? Enumerable.Empty<View>())
+            {
+                if (TapGestureIn(child) is (View, TapGestureRecognizer) found) return found;
+            }
+            return null;
         }
 
         private static readonly BindablePropertyKey IsFocusedKey = (BindablePropertyKey)typeof(VisualElement).GetField("IsFocusedPropertyKey", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).GetValue(null);

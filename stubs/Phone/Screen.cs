@@ -16,6 +16,8 @@ namespace Phone
     public class Item
     {
         public string Text;
+        /// <summary>Views inside a list or table row: they can be named in commands, but the row shows them.</summary>
+        public bool InRow;
         public string Name;
         public object Element;
         public override string ToString() => Text;
@@ -49,7 +51,7 @@ namespace Phone
             var sb = new StringBuilder();
             Page page = Current();
             sb.AppendLine($"==== {page?.Title} ({page?.GetType().Name}) ====");
-            foreach (Item item in Items()) sb.AppendLine(item.Text);
+            foreach (Item item in Items().Where(i => !i.InRow)) sb.AppendLine(item.Text);
             foreach (object alert in PageTracker.Alerts)
             {
                 if (alert is AlertArguments a) sb.AppendLine($"[alert {a.Title}] {a.Message} [answer: {string.Join(" / ", new[] { a.Accept, a.Cancel }.Where(x => x != null))}]");
@@ -89,7 +91,8 @@ namespace Phone
                     items.Add(new Item { Text = $"[entry {label}'{e.Placeholder}': {e.Text}]" + (e.IsEnabled ? "" : " (disabled)"), Name = name, Element = e });
                     return;
                 case Button b:
-                    items.Add(new Item { Text = $"[button {b.Text ?? name}]" + (b.IsEnabled ? "" : " (disabled)"), Name = name, Element = b });
+                    string caption = string.IsNullOrEmpty(b.Text) ? (b.ImageSource as FileImageSource)?.File ?? name : b.Text;
+                    items.Add(new Item { Text = $"[button {caption}]" + (b.IsEnabled ? "" : " (disabled)"), Name = name, Element = b });
                     return;
                 case Picker p:
                     IEnumerable pickerItems = (IEnumerable)p.ItemsSource ?? p.Items;
@@ -144,6 +147,8 @@ namespace Phone
                 var inner = new List<Item>();
                 Walk(vc.View, names, inner);
                 items.Add(new Item { Text = "[row] " + string.Join(" ", inner.Select(i => i.Text)), Element = cell });
+                foreach (Item i in inner) i.InRow = true;
+                items.AddRange(inner);
             }
         }
 
@@ -161,7 +166,7 @@ namespace Phone
             List<Item> items = Items();
             return items.FirstOrDefault(i => i.Name == what)
                 ?? items.FirstOrDefault(i => i.Element is Entry e && e.Placeholder == what)
-                ?? items.FirstOrDefault(i => i.Element is Button b && b.Text == what)
+                ?? items.FirstOrDefault(i => i.Element is Button && i.Text == $"[button {what}]")
                 ?? items.FirstOrDefault(i => i.Element is Label l && l.Text == what)
                 ?? items.FirstOrDefault(i => i.Element is Cell && i.Text.Contains(what))
                 ?? items.FirstOrDefault(i => i.Text.Contains(what));
