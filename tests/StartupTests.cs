@@ -1,9 +1,14 @@
+using System;
+using System.IO;
 using dNav.Tests.Support;
 using Lanvilor.dNav.Interfaces.General;
 using Xunit;
 
 namespace dNav.Tests
 {
+    /// <summary>
+    /// What MainActivity starts and the start-up checks that stop it.
+    /// </summary>
     public class StartupTests
     {
         [Fact]
@@ -28,6 +33,62 @@ namespace dNav.Tests
         {
             string screen = PhoneProcess.Run(Installed.Home(Installed.Prescription(Regimen.Regimen1)), "");
             Assert.Contains("(PinEntryPage) ====", screen);
+        }
+
+        [Fact]
+        public void OldDatabaseIsUpgradedWithItsStoredKeysAndTheInstallIsRefused()
+        {
+            using var server = new BackendProcess(new { Configurations = BackendProcess.Configurations, Users = new[] { new ServerUser() } });
+            string home = Installed.NewHome();
+            using (var old = new SQLite.SQLiteConnection(Path.Combine(home, "sqlcipher.db")))
+            {
+                old.CreateTable<dNav.Database.UserDemographic>();
+                old.Insert(new dNav.Database.UserDemographic { LanvilorID = Installed.LanvilorID, LicenseKey = "123456", ConfirmationCode = "1234", IsLicenseActive = true });
+            }
+            string screen = PhoneProcess.Run(home, "wait 1", server.Registry);
+            Assert.Contains("(InstallationPage) ====", screen);
+            Assert.Contains("GET /backend/users/7/Heartbeat/", server.Log);
+            Assert.Contains("/987/654/", server.Log);
+            Assert.Contains("POST /backend/users/install", server.Log);
+            Assert.DoesNotContain("[button Register]", screen);
+        }
+
+        [Fact]
+        public void NoUserStopsAtTheLicenceIssue()
+        {
+            string home = Installed.Home(Installed.Prescription(Regimen.Regimen1));
+            Installed.WithDatabase(home, db => db.DeleteOldUserDemographic());
+            string screen = PhoneProcess.Run(home, "");
+            Assert.Contains("==== License issue (DialogPage) ====\nLicense doesnt exist", screen);
+        }
+
+        [Fact]
+        public void LicenceOnAnotherDeviceWipesThisOne()
+        {
+            var user = new ServerUser();
+            user.User.AppFingerprint = 999999999;
+            JobRun run = JobRun.Start(Regimen.Regimen1, "type pinEntry 1234\nwait 2\ntap Next", user);
+            Assert.Contains("License on another device\n[button Next]", run.After("wait 2"));
+            Assert.Contains("(InstallationPage) ====", PhoneProcess.Run(run.Home, ""));
+        }
+
+        [Fact]
+        public void DisabledLicenceStopsTheApp()
+        {
+            var user = new ServerUser();
+            user.User.IsLicenseActive = false;
+            JobRun run = JobRun.Start(Regimen.Regimen1, "type pinEntry 1234\nwait 2", user);
+            Assert.Contains("==== License issue (DialogPage) ====\nLicense is disabled", run.Last);
+            Assert.Contains("License is disabled", PhoneProcess.Run(run.Home, ""));
+        }
+
+        [Fact]
+        public void UnreadableDatabaseEndsTheAppAndLeavesACrashLog()
+        {
+            string home = Installed.NewHome();
+            File.WriteAllText(Path.Combine(home, "sqlcipher.db"), "this is not a database file, not even close to one");
+            PhoneProcess.Run(home, "");
+            Assert.Contains("file is not a database", File.ReadAllText(Path.Combine(home, "dNavDroidCrash1.log")));
         }
     }
 }

@@ -33,7 +33,7 @@ IResult Json(object value) => Results.Content(JsonConvert.SerializeObject(value)
 async Task<T> Body<T>(HttpRequest req)
 {
     string text = await new StreamReader(req.Body).ReadToEndAsync();
-    Console.WriteLine($"{req.Method} {req.Path}{req.QueryString} {(text.Length > 300 ? text.Substring(0, 300) + "..." : text)}");
+    Console.WriteLine($"{req.Method} {req.Path}{req.QueryString} {(text.Length > 4000 ? text.Substring(0, 4000) + "..." : text)}");
     return JsonConvert.DeserializeObject<T>(text);
 }
 

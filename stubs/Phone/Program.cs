@@ -65,7 +65,7 @@ namespace Phone
                 case "tap": ui.Invoke(() => Tap(rest)); break;
                 case "type": ui.Invoke(() => TypeInto(rest)); break;
                 case "pick": ui.Invoke(() => Pick(rest)); break;
-                case "toggle": ui.Invoke(() => { var s = (Switch)Found(rest).Element; s.IsToggled = !s.IsToggled; }); break;
+                case "toggle": ui.Invoke(() => Toggle(rest)); break;
                 case "answer": ui.Invoke(() => Answer(rest)); break;
                 case "back": ui.Invoke(() => activity.OnBackPressed()); break;
                 case "menu": ui.Invoke(() => { var md = PageTracker.OnScreen().OfType<MasterDetailPage>().Last(); md.IsPresented = !md.IsPresented; }); break;
@@ -191,6 +191,15 @@ namespace Phone
         {
             if (p.ItemDisplayBinding is Binding b) return o?.GetType().GetProperty(b.Path)?.GetValue(o)?.ToString();
             return o?.ToString();
+        }
+
+        /// <summary>A switch by name, or the first switch after the label that names it.</summary>
+        private static void Toggle(string what)
+        {
+            var items = Screen.Items();
+            Item named = Found(what);
+            var s = named.Element as Switch ?? (Switch)items.Skip(items.FindIndex(i => i.Element == named.Element)).First(i => i.Element is Switch).Element;
+            s.IsToggled = !s.IsToggled;
         }
 
         private static void Answer(string button)

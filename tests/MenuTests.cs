@@ -1,0 +1,76 @@
+using dNav.Common;
+using dNav.Tests.Support;
+using Lanvilor.dNav.Interfaces.General;
+using Xunit;
+
+namespace dNav.Tests
+{
+    /// <summary>
+    /// The menu's pages, from home.
+    /// </summary>
+    public class MenuTests
+    {
+        private const string Pin = "type pinEntry 1234\n";
+        private const string Reading = "tap Enter glucose\ntype glucoseEntry 150\ntap Next\ntap Bedtime\ntap Next\ntap Next\ntap Done\n";
+
+        [Fact]
+        public void PrescriptionLogbookScheduleAndAboutShowTheUsersData()
+        {
+            JobRun run = JobRun.Start(Regimen.Regimen2, Pin + "tap Enter glucose\ntype glucoseEntry 150\ntap Next\ntap Dinner\ntap Next\ntap Next\ntap Done\nwait 3\n"
+                + "menu\ntap Insulin instructions\nback\nmenu\ntap Logbook\nback\nmenu\ntap Titration schedule\nback\nmenu\ntap About\n"
+                + "tap Config\ntap Config\ntap Config\ntap Config\ntap Config\ntap Close me");
+            Assert.Contains("Mix\nBreakfast\n10\nDinner\n12", run.After("tap Insulin instructions"));
+            Assert.Contains("Dinner 150 mg/dL 12 units", run.After("tap Logbook"));
+            Assert.Contains("Pat: take Mix at breakfast and dinner.", run.After("tap Titration schedule"));
+            Assert.Contains("[row] Last sync label Today", run.After("tap About"));
+            Assert.Contains("[picker 'Config picker instruction': Default; selected: Default]", run.After("tap Config", 5));
+            Assert.Contains("killed]", run.Screens);
+        }
+
+        [Fact]
+        public void CallMeNameIsShownOnHome()
+        {
+            JobRun run = JobRun.Start(Regimen.Regimen1, Pin + "menu\ntap User profile\ntap Refer to me as\ntype callMeEntry Patty\ntap saveButton\nback");
+            Assert.Contains("[row] Refer to me as Patty", run.After("tap saveButton"));
+            Assert.Contains("Welcome\nPatty", run.Last);
+        }
+
+        [Fact]
+        public void ReleasedLicenceWipesTheUser()
+        {
+            JobRun run = JobRun.Start(Regimen.Regimen1, Pin + "menu\ntap User profile\ntap Release licence\ntap Next\ntype licenseEntry 123456\ntype codeEntry 1234\ntap Release licence");
+            Assert.Contains("==== Release licence (DialogPage) ====\nWorked", run.Last);
+            Assert.Contains("(InstallationPage) ====", PhoneProcess.Run(run.Home, ""));
+        }
+
+        [Fact]
+        public void SecuritySettingsTurnThePinOff()
+        {
+            JobRun run = JobRun.Start(Regimen.Regimen1, Pin + "menu\ntap Security settings\ntoggle Use pin\ntap Save");
+            Assert.Contains("(HomePage) ====", PhoneProcess.Run(run.Home, "").Split("\n----")[0]);
+        }
+
+        [Fact]
+        public void DemoScenarioLoadsItsDataAndSetTimeOpensTheDateSettings()
+        {
+            var user = new ServerUser();
+            user.User.LicenseLevelForDemoTestFunctionality = 1;
+            var scenarios = new System.Collections.Generic.Dictionary<int, ScenarioDTO[]>
+            {
+                [1] = new[]
+                {
+                    new ScenarioDTO
+                    {
+                        Scenario1up = 3, CDorUD = "UD", Name = "N1 premixed", TestNumber = "N1", NowDtm = System.DateTime.Now,
+                        IDFs = new[] { new IdfDTO { Scenario1up = 3, Timestamp = System.DateTime.Now.AddDays(-2), Regimen = 2, IsExternal = true, IsPartial = false, PreMixedDrug1up = Installed.PremixedDrug, BreakfastDose = 14, DinnerDose = 16 } },
+                        PHEs = new PheDTO[0]
+                    }
+                }
+            };
+            JobRun run = JobRun.Start(Regimen.Regimen1, Pin + "menu\ntap Demo\ntap N1 premixed\ntap Set up demo data\nanswer Ok\nmenu\ntap Insulin instructions\nback\nmenu\ntap Set time", user, scenariosByLevel: scenarios);
+            Assert.Contains("Mix\nBreakfast\n14\nDinner\n16", run.After("tap Insulin instructions"));
+            Assert.Contains("[start activity] android.settings.DATE_SETTINGS flags=NewTask", run.Screens);
+            Assert.Contains("GET /backend/scenarios/level/1", run.ServerLog);
+        }
+    }
+}
