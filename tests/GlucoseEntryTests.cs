@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using dNav.Tests.Support;
 using Lanvilor.dNav.Interfaces.General;
 using Xunit;
@@ -26,6 +27,40 @@ namespace dNav.Tests
             Assert.Contains("Last test\nBedtime", run.After("tap Done"));
             Assert.Contains("POST /backend/users/7/glucose", run.ServerLog);
             Assert.Contains("\"GlucoseMgPerDl\":150", run.ServerLog);
+            Installed.WithDatabase(run.Home, db => Assert.Empty(db.GetUnsyncedPHEs()));
+        }
+
+        [Fact]
+        public void GlucoseAndTimeLimitsOnE1()
+        {
+            DateTime later = DateTime.Now.AddMinutes(30);
+            JobRun run = JobRun.Start(Regimen.Regimen1, Pin + "tap Enter glucose\ntype glucoseEntry 19\ntype glucoseEntry 601\ntype glucoseEntry 20\n" + At(later) + "tap Next");
+            Assert.Contains("Enter at least", run.After("type glucoseEntry 19"));
+            Assert.Contains("[button Next] (disabled)", run.After("type glucoseEntry 19"));
+            Assert.Contains("Enter at most", run.After("type glucoseEntry 601"));
+            Assert.Contains("[button Next]\n", run.After("type glucoseEntry 20") + "\n");
+            if (later.Date == DateTime.Today)
+            {
+                Assert.Contains("The time cannot be in the future.", run.Last);
+                Assert.Contains("(EnterGlucoseDateTimePage)", run.Last);
+            }
+        }
+
+        [Fact]
+        public void EventsOfferedAndDosedFollowTheRegimen()
+        {
+            var dosing = new[] { "", "Bedtime", "Breakfast Dinner", "Breakfast Lunch Dinner Bedtime", "Breakfast Lunch Dinner Bedtime" };
+            for (int regimen = 1; regimen <= 4; regimen++)
+            {
+                foreach (PatientHistoryEventType ev in Enum.GetValues(typeof(PatientHistoryEventType)))
+                {
+                    Assert.Equal(dosing[regimen].Split(' ').Contains(ev.ToString()), Constants.IsDosingEventForRegimen(ev, (Regimen)regimen));
+                }
+            }
+            JobRun run = JobRun.Start(Regimen.Regimen2, Pin + "tap Enter glucose\ntype glucoseEntry 150\ntap Next\ntap Night\ntap Next");
+            Assert.Contains("Breakfast\n[image event_breakfast]\nDinner\n[image event_dinner]\nNight\n[image event_night]\nOther\n[image event_other]", run.After("tap Next"));
+            Assert.Contains("(SummaryPage)", run.Last);
+            Assert.DoesNotContain("units", run.Last);
         }
 
         [Fact]
