@@ -15,6 +15,13 @@ namespace dNav.Tests
         }
 
         [Fact]
+        public void ResumingAsksForThePinAgain()
+        {
+            JobRun run = JobRun.Start(Regimen.Regimen1, "type pinEntry 1234\nsleep\nresume");
+            Assert.Contains("(PinEntryPage)", run.Last);
+        }
+
+        [Fact]
         public void SecurityAnswersResetAForgottenPin()
         {
             JobRun run = JobRun.Start(Regimen.Regimen1, "type pinEntry 1234\nmenu\ntap Security settings\ntype securityAnswer1 11\ntype securityAnswer2 22\ntype securityAnswer3 33\ntap Save");
