@@ -65,7 +65,6 @@ namespace Xamarin.Forms.Platform.Android
         private readonly List<Timer> timers = new List<Timer>();
         private readonly System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
         private readonly Thread thread;
-        private TimeSpan skipped = TimeSpan.Zero;
         private int busy;
         private long lastActivityTicks;
 
@@ -102,7 +101,7 @@ namespace Xamarin.Forms.Platform.Android
 
         public bool IsCurrent => Thread.CurrentThread == thread;
 
-        private TimeSpan Now => clock.Elapsed + skipped;
+        private TimeSpan Now => clock.Elapsed;
 
         public override void Post(SendOrPostCallback d, object state) => Post(() => d(state));
 
@@ -132,13 +131,6 @@ namespace Xamarin.Forms.Platform.Android
         public void StartTimer(TimeSpan interval, Func<bool> callback)
         {
             lock (timers) timers.Add(new Timer { Due = Now + interval, Interval = interval, Callback = callback });
-        }
-
-        /// <summary>Moves the timers' clock on, so that every Device timer due within that time fires now.</summary>
-        public void Skip(TimeSpan time)
-        {
-            lock (timers) skipped += time;
-            Post(() => { });
         }
 
         /// <summary>
