@@ -78,7 +78,8 @@ namespace dNav.Tests
             JobRun run = JobRun.Start(Regimen.Regimen3, Pin + "tap Enter glucose\ntype glucoseEntry 50\ntap Next\ntap Breakfast\ntap Next\ntap Next\ntap Done\nmenu\ntap Insulin instructions");
             Assert.Contains("(DialogPageAsE5)", run.After("tap Next", 2));
             Assert.Contains("Low glucose: treat it now.\n[button Done]", run.After("tap Next", 3));
-            Assert.Contains("Longacting\nBedtime\n18\nMealtime", run.Last);
+            Assert.Contains("Longacting\nBedtime\n18 units\nMealtime", run.Last);
+            Assert.Contains("Correction factor\n1 unit per 30 mg/dL > 120", run.Last);
         }
 
         [Fact]

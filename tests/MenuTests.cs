@@ -19,7 +19,7 @@ namespace dNav.Tests
             JobRun run = JobRun.Start(Regimen.Regimen2, Pin + "tap Enter glucose\ntype glucoseEntry 150\ntap Next\ntap Dinner\ntap Next\ntap Next\ntap Done\nwait 3\n"
                 + "menu\ntap Insulin instructions\nback\nmenu\ntap Logbook\nback\nmenu\ntap Titration schedule\nback\nmenu\ntap About\n"
                 + "tap Config\ntap Config\ntap Config\ntap Config\ntap Config\ntap Close me");
-            Assert.Contains("Mix\nBreakfast\n10\nDinner\n12", run.After("tap Insulin instructions"));
+            Assert.Contains("Mix\nBreakfast\n10 units\nDinner\n12 units", run.After("tap Insulin instructions"));
             Assert.Contains("Dinner 150 mg/dL 12 units", run.After("tap Logbook"));
             Assert.Contains("Pat: take Mix at breakfast and dinner.", run.After("tap Titration schedule"));
             Assert.Contains("[row] Last sync label Today", run.After("tap About"));
@@ -68,7 +68,7 @@ namespace dNav.Tests
                 }
             };
             JobRun run = JobRun.Start(Regimen.Regimen1, Pin + "menu\ntap Demo\ntap N1 premixed\ntap Set up demo data\nanswer Ok\nmenu\ntap Insulin instructions\nback\nmenu\ntap Set time", user, scenariosByLevel: scenarios);
-            Assert.Contains("Mix\nBreakfast\n14\nDinner\n16", run.After("tap Insulin instructions"));
+            Assert.Contains("Mix\nBreakfast\n14 units\nDinner\n16 units", run.After("tap Insulin instructions"));
             Assert.Contains("[start activity] android.settings.DATE_SETTINGS flags=NewTask", run.Screens);
             Assert.Contains("GET /backend/scenarios/level/1", run.ServerLog);
         }

@@ -27,8 +27,8 @@ namespace dNav.Tests
         {
             JobRun run = JobRun.Start(Regimen.Regimen1, Pin + "wait 2\ntype confirmationCodeEntry 5678\ntap Accept\nmenu\ntap Insulin instructions", PushingPrescription());
             Assert.Contains("(ConfirmPrescriptionPage)", run.After("wait 2"));
-            Assert.Contains("Longacting\nBedtime\n24\n[button Reject]\n[button Accept]", run.After("type confirmationCodeEntry 5678"));
-            Assert.Contains("Longacting\nBedtime\n24", run.Last);
+            Assert.Contains("Longacting\nBedtime\n24 units\n[button Reject]\n[button Accept]", run.After("type confirmationCodeEntry 5678"));
+            Assert.Contains("Longacting\nBedtime\n24 units", run.Last);
             Assert.Contains("POST /backend/users/7/prescription/31", run.ServerLog);
             Assert.Contains("\"Accept\":true", run.ServerLog);
         }
@@ -38,7 +38,7 @@ namespace dNav.Tests
         {
             JobRun run = JobRun.Start(Regimen.Regimen1, Pin + "wait 2\ntype confirmationCodeEntry 0000\ntype confirmationCodeEntry 5678\ntap Reject\nmenu\ntap Insulin instructions", PushingPrescription());
             Assert.DoesNotContain("[button Accept]", run.After("type confirmationCodeEntry 0000"));
-            Assert.Contains("Longacting\nBedtime\n20", run.Last);
+            Assert.Contains("Longacting\nBedtime\n20 units", run.Last);
             Assert.Contains("\"Accept\":false", run.ServerLog);
         }
 
@@ -64,7 +64,7 @@ namespace dNav.Tests
             JobRun run = JobRun.Start(Regimen.Regimen3, Pin + "wait 2\ntap Enter glucose\ntype glucoseEntry 50\ntap Next\ntap Breakfast\ntap Next\ntap Next\ntap Done\nwait 2\nmenu\ntap Insulin instructions", user);
             Assert.Contains("POST /saas/Config/ResetState/7", run.ServerLog);
             Assert.Contains("POST /saas/PHEs?Id=7 {\"Type\":\"Breakfast\",\"Glucose\":50", run.ServerLog);
-            Assert.Contains("Longacting\nBedtime\n18\nMealtime", run.Last);
+            Assert.Contains("Longacting\nBedtime\n18 units\nMealtime", run.Last);
         }
 
         [Fact]
@@ -82,15 +82,25 @@ namespace dNav.Tests
                             Scenario1up = 4, CDorUD = "UD", Name = "T1 low", TestNumber = "T1", NowDtm = new DateTime(2026, 12, 2, 8, 0, 1),
                             IDFs = new[] { new IdfDTO { Scenario1up = 4, Timestamp = new DateTime(2026, 12, 1, 8, 0, 0), Regimen = 1, IsExternal = true, IsPartial = false, BasalDrug1up = Installed.BasalDrug, LongActingDose = 20 } },
                             PHEs = new[] { new PheDTO { Timestamp = new DateTime(2026, 12, 2, 8, 0, 0), GlucoseMgPerDl = 50, GlucoseEventType1up = 1 } }
+                        },
+                        new ScenarioDTO
+                        {
+                            Scenario1up = 5, CDorUD = "CD", Name = "T2 lunch", TestNumber = "T2", NowDtm = DateTime.Now, ReturnValue = 0,
+                            IDFs = new[] { new IdfDTO { Scenario1up = 5, Timestamp = DateTime.Now.AddDays(-1), Regimen = 4, IsExternal = true, IsPartial = false, BasalDrug1up = Installed.BasalDrug, BolusDrug1up = Installed.BolusDrug, LongActingDose = 20, LunchCarbRatio = 10, BreakfastCarbRatio = 15, DinnerCarbRatio = 15, CorrectionFactor = 50 } },
+                            PHEs = new[] { new PheDTO { Timestamp = DateTime.Now.AddMinutes(-1), GlucoseMgPerDl = 220, GlucoseEventType1up = (int)PatientHistoryEventType.Lunch, Carbs = 55 } }
                         }
                     }
                 }
             };
-            JobRun run = JobRun.Start(Regimen.Regimen1, Pin + "wait 4", user);
+            JobRun run = JobRun.Start(Regimen.Regimen1, Pin + "wait 8", user);
             Assert.Contains("POST /backend/scenarios/run/9/config", run.ServerLog);
             Assert.Contains("POST /backend/scenarios/4/run/9/result", run.ServerLog);
             Assert.Contains("\"LongActingDose\":18", run.ServerLog);
+            // The CD scenario runs through the entry screens: 55 g / 10 + (220 - 120) / 50 = 7.5, so 8 units.
+            Assert.Contains("POST /backend/scenarios/5/run/9/result", run.ServerLog);
+            Assert.Contains("\"RecommendedDose\":8},\"IDFs\":null,\"ReturnValue\":8", run.ServerLog);
             Assert.Contains("POST /backend/scenarios/run/9/finish", run.ServerLog);
+            Installed.WithDatabase(run.Home, db => Assert.Equal("HBD# 7, Run 1, Scen 9 DONE", db.GetUserDemographic().CallMeThis));
         }
 
         [Fact]

@@ -14,8 +14,9 @@ namespace dNav.Tests
         [Fact]
         public void EmptyDataFolderStartsTheInstallation()
         {
-            string screen = PhoneProcess.Run(Installed.NewHome(), "");
-            Assert.Contains("(InstallationPage) ====", screen);
+            string screen = PhoneProcess.Run(Installed.NewHome(), "back");
+            Assert.Contains("(InstallationPage) ====", screen.Substring(screen.IndexOf("> back")));
+            Assert.DoesNotContain("\n! ", screen);
         }
 
         [Fact]

@@ -168,8 +168,8 @@ namespace dNav
                 // Perform specific scenario op
                 switch (scenario.CDorUD)
                 {
-                    // The GUI path only swaps the main page. Nothing in this class posts a result
-                    // or calls Next for it.
+                    // The GUI path swaps the main page. The summary screen that ends the entry
+                    // hands the result back through PostBackResult, which calls Next.
                     case "CD": // this guy calculates a dose
                         // If we're here, then there is a CD scenario definition, so only 1 PHE for this scenario. 
                         // Just get the dose as another part of the test harness running itself.

@@ -114,7 +114,24 @@ namespace dNav.Screens.BGReading
                 ((App)Application.Current).FormTimeout_CancelTimer(App.FORMS_WITH_TIMEOUT.E4);
                 _transOutReason = LEFT_WHY.Done;
                 FinishEntry();
-                ((App)Application.Current).RestoreMasterDetailPageToMainPage(@"E4-" + nameof(OnDonePressed));
+                if (glucoseEntryModel.IsDemoScenario)
+                {
+                    // A scenario run's entry ends by handing its reading to the running harness,
+                    // which restores the main page and goes on to the next scenario.
+                    var phe = new Common.PheDTO
+                    {
+                        Timestamp = glucoseEntryModel.EntryDateTime,
+                        GlucoseMgPerDl = glucoseEntryModel.Glucose,
+                        GlucoseEventType1up = (int)glucoseEntryModel.EntryEvent,
+                        Carbs = glucoseEntryModel.Carbs,
+                        RecommendedDose = glucoseEntryModel.RecommendedDose
+                    };
+                    _ = ((App)Application.Current).TestHarness.PostBackResult(glucoseEntryModel.Scenario1up, phe, null, glucoseEntryModel.RecommendedDose);
+                }
+                else
+                {
+                    ((App)Application.Current).RestoreMasterDetailPageToMainPage(@"E4-" + nameof(OnDonePressed));
+                }
                 isNavigating = false;
             }
         }

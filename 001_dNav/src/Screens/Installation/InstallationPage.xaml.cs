@@ -262,7 +262,7 @@ namespace dNav.Screens.Installation {
         protected override bool OnBackButtonPressed()
         {
             string ME = "OnBackButtonPressed(device back)"; 
-            App.DB.LogDebugIf(UserDTO.LOGBIT_OnStartOnSleepOnResume, CLASS, ME, "BLOCKING hard back button, Current stack: " + ((App) Xamarin.Forms.Application.Current).GetNamesOfCurrentStackOfPages());
+            App.DB.LogDebugIf(UserDTO.LOGBIT_OnStartOnSleepOnResume, CLASS, ME, "BLOCKING hard back button, Current stack: " + (Xamarin.Forms.Application.Current as App)?.GetNamesOfCurrentStackOfPages());
             return true;
         }
 
