@@ -35,6 +35,7 @@ namespace dNav.Tests
         {
             DateTime later = DateTime.Now.AddMinutes(30);
             JobRun run = JobRun.Start(Regimen.Regimen1, Pin + "tap Enter glucose\ntype glucoseEntry 19\ntype glucoseEntry 601\ntype glucoseEntry 20\n" + At(later) + "tap Next");
+            Assert.Contains($"> pick readingDate {later:yyyy-MM-dd}\n====", run.Screens);
             Assert.Contains("Enter at least", run.After("type glucoseEntry 19"));
             Assert.Contains("[button Next] (disabled)", run.After("type glucoseEntry 19"));
             Assert.Contains("Enter at most", run.After("type glucoseEntry 601"));

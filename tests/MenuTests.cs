@@ -11,6 +11,7 @@ namespace dNav.Tests
     public class MenuTests
     {
         private const string Pin = "type pinEntry 1234\n";
+        private const string Config = "tap Config\ntap Config\ntap Config\ntap Config\ntap Config\n";
         private const string Reading = "tap Enter glucose\ntype glucoseEntry 150\ntap Next\ntap Bedtime\ntap Next\ntap Next\ntap Done\n";
 
         [Fact]
@@ -18,13 +19,17 @@ namespace dNav.Tests
         {
             JobRun run = JobRun.Start(Regimen.Regimen2, Pin + "tap Enter glucose\ntype glucoseEntry 150\ntap Next\ntap Dinner\ntap Next\ntap Next\ntap Done\nwait 3\n"
                 + "menu\ntap Insulin instructions\nback\nmenu\ntap Logbook\nback\nmenu\ntap Titration schedule\nback\nmenu\ntap About\n"
-                + "tap Config\ntap Config\ntap Config\ntap Config\ntap Config\ntap Close me");
+                + Config + "pick Config picker instruction Plain");
             Assert.Contains("Mix\nBreakfast\n10 units\nDinner\n12 units", run.After("tap Insulin instructions"));
             Assert.Contains("Dinner 150 mg/dL 12 units", run.After("tap Logbook"));
             Assert.Contains("Pat: take Mix at breakfast and dinner.", run.After("tap Titration schedule"));
             Assert.Contains("[row] Last sync label Today", run.After("tap About"));
-            Assert.Contains("[picker 'Config picker instruction': Default; selected: Default]", run.After("tap Config", 5));
-            Assert.Contains("killed]", run.Screens);
+            Assert.Contains("[picker 'Config picker instruction': Default | Plain; selected: Default]", run.After("tap Config", 5));
+            Assert.Contains("==== Config changed title (DialogPage) ====\nConfig changed message", run.Last);
+            // The other set is in effect after a restart on the same data folder.
+            string restarted = PhoneProcess.Run(run.Home, Pin + "menu\ntap About\n" + Config + "tap Close me");
+            Assert.Contains("Plain 1.3 (92)", restarted);
+            Assert.Contains("killed]", restarted);
         }
 
         [Fact]

@@ -67,9 +67,12 @@ namespace dNav.Tests
         public void LicenceOnAnotherDeviceWipesThisOne()
         {
             var user = new ServerUser();
-            user.User.AppFingerprint = 999999999;
-            JobRun run = JobRun.Start(Regimen.Regimen1, "type pinEntry 1234\nwait 2\ntap Next", user);
+            user.User.AppFingerprint = Installed.Fingerprint + 1;
+            JobRun run = JobRun.Start(Regimen.Regimen1, "type pinEntry 1234\nwait 2", user);
             Assert.Contains("License on another device\n[button Next]", run.After("wait 2"));
+            // A restart stops at the same page before the PIN, and its Next wipes this install.
+            string restarted = PhoneProcess.Run(run.Home, "tap Next");
+            Assert.StartsWith("==== License issue (DialogPage) ====\nLicense on another device\n[button Next]", restarted);
             Assert.Contains("(InstallationPage) ====", PhoneProcess.Run(run.Home, ""));
         }
 

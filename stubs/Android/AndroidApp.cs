@@ -1,10 +1,9 @@
 // Stand-in for Android.App of Mono.Android: the application context, activities and services with
-// their lifecycle, the process importance, and notifications, which are printed and kept in a list.
+// their lifecycle, the process importance, and notifications, which are printed.
 using Android.Content;
 using Android.OS;
 using Android.Views;
 using System;
-using System.Collections.Generic;
 
 namespace Android.App
 {
@@ -116,9 +115,7 @@ namespace Android.App
 
     public class NotificationChannel
     {
-        public NotificationChannel(string id, string name, NotificationImportance importance) { Id = id; Name = name; }
-        public string Id { get; }
-        public string Name { get; }
+        public NotificationChannel(string id, string name, NotificationImportance importance) { }
     }
 
     public class Notification
@@ -145,25 +142,20 @@ namespace Android.App
     }
 
     /// <summary>
-    /// Shows a notification by printing it; the posted ones stay in Posted.
+    /// Shows a notification by printing it.
     /// </summary>
     public class NotificationManager
     {
         private static readonly NotificationManager Shared = new NotificationManager();
-        public static List<Notification> Posted { get; } = new List<Notification>();
-        public static List<NotificationChannel> Channels { get; } = new List<NotificationChannel>();
 
         public static NotificationManager FromContext(Context context) { return Shared; }
 
         public void CreateNotificationChannel(NotificationChannel channel)
         {
-            Channels.RemoveAll(c => c.Id == channel.Id);
-            Channels.Add(channel);
         }
 
         public void Notify(int id, Notification notification)
         {
-            Posted.Add(notification);
             Console.WriteLine($"[notification {id}] {notification.Title}: {notification.Text} (opens {notification.ContentIntent?.Intent?.Component?.Name})");
         }
     }

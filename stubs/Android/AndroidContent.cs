@@ -18,12 +18,9 @@ namespace Android.Content
         public virtual string PackageName => PackageManager.Manifest.Attribute("package")?.Value;
         public virtual PackageManager PackageManager { get; } = new PackageManager();
 
-        /// <summary>Intents started here are printed and kept in StartedIntents.</summary>
-        public static List<Intent> StartedIntents { get; } = new List<Intent>();
-
+        /// <summary>Intents started here are printed.</summary>
         public virtual void StartActivity(Intent intent)
         {
-            StartedIntents.Add(intent);
             Console.WriteLine($"[start activity] {intent.Action ?? intent.Component?.Name} flags={intent.Flags}");
         }
 

@@ -6,14 +6,8 @@ namespace Android.OS
 {
     public enum BuildVersionCodes
     {
-        Kitkat = 19,
-        Lollipop = 21,
-        M = 23,
-        N = 24,
         O = 26,
         P = 28,
-        Q = 29,
-        R = 30,
         S = 31,
         Tiramisu = 33
     }
@@ -40,15 +34,12 @@ namespace Android.OS
 
     public static class Process
     {
-        /// <summary>What ending the process does; the program exits unless a host sets its own.</summary>
-        public static Action<int> Killer { get; set; } = pid => Environment.Exit(0);
-
         public static int MyPid() => Environment.ProcessId;
 
         public static void KillProcess(int pid)
         {
             Console.WriteLine($"[process {pid} killed]");
-            Killer(pid);
+            Environment.Exit(0);
         }
     }
 }
@@ -57,8 +48,6 @@ namespace Android.Views
 {
     public enum TextAlignment
     {
-        Inherit = 0,
-        ViewStart = 5,
         ViewEnd = 6
     }
 
@@ -81,8 +70,6 @@ namespace Android.Views.InputMethods
     [Flags]
     public enum HideSoftInputFlags
     {
-        None = 0,
-        ImplicitOnly = 1,
         NotAlways = 2
     }
 
@@ -90,12 +77,8 @@ namespace Android.Views.InputMethods
     {
         internal static readonly InputMethodManager Shared = new InputMethodManager();
 
-        /// <summary>How many times the soft keyboard was hidden.</summary>
-        public static int HideCount { get; private set; }
-
         public bool HideSoftInputFromWindow(Android.OS.IBinder windowToken, HideSoftInputFlags flags)
         {
-            HideCount++;
             return true;
         }
     }

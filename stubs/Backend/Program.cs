@@ -191,15 +191,6 @@ app.MapPost("/saas/PHEs", async (HttpRequest req, int id) =>
     }
 });
 
-// S3: a prescription the phone holds.
-app.MapPost("/saas/IDFs", async (HttpRequest req, int id) =>
-{
-    if (Authorize(req, id, true, out UserData user) is IResult refused) return refused;
-    var idf = await Body<IdfDTOSaaS>(req);
-    lock (gate) user.SaasIdfs.Add(idf);
-    return Json(true);
-});
-
 // S4: the service and its drugs.
 app.MapGet("/saas/", (HttpRequest req, int id) => Authorize(req, id, true, out UserData user) ?? Json(new APIInfoDTO
 {

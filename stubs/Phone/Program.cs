@@ -80,13 +80,18 @@ namespace Phone
 
         private static Item Found(string what) => Screen.Find(what) ?? throw new ArgumentException($"nothing on screen is '{what}'");
 
-        /// <summary>Splits "WHAT TEXT", where WHAT is the longest prefix that names something on screen.</summary>
-        private static (Item, string) Target(string rest)
+        /// <summary>
+        /// Splits "WHAT TEXT", where WHAT is an x:Name on screen, or else the longest prefix that
+        /// names something, of the preferred kind first.
+        /// </summary>
+        private static (Item, string) Target(string rest, Func<Item, bool> preferred = null)
         {
             string[] words = rest.Split(' ');
+            Item named = Screen.Items().FirstOrDefault(i => i.Name == words[0]);
+            if (named != null) return (named, string.Join(' ', words.Skip(1)));
             for (int n = words.Length; n > 0; n--)
             {
-                Item item = Screen.Find(string.Join(' ', words.Take(n)));
+                Item item = Screen.Find(string.Join(' ', words.Take(n)), preferred);
                 if (item != null) return (item, string.Join(' ', words.Skip(n)));
             }
             throw new ArgumentException($"nothing on screen is named in '{rest}'");
@@ -169,7 +174,7 @@ namespace Phone
 
         private static void Pick(string rest)
         {
-            (Item item, string choice) = Target(rest);
+            (Item item, string choice) = Target(rest, i => i.Element is Picker || i.Element is DatePicker || i.Element is TimePicker);
             switch (item.Element)
             {
                 case Picker p:
@@ -184,6 +189,8 @@ namespace Phone
                 case TimePicker t:
                     t.Time = TimeSpan.Parse(choice, System.Globalization.CultureInfo.InvariantCulture);
                     return;
+                default:
+                    throw new InvalidOperationException("that is not a picker");
             }
         }
 

@@ -159,11 +159,17 @@ namespace Phone
         }
 
         /// <summary>
-        /// The view that a command names: by x:Name, by its text, or by an entry's placeholder.
+        /// The view that a command names: by x:Name, by its text, or by an entry's placeholder;
+        /// among the preferred kind first, wherever it sits.
         /// </summary>
-        public static Item Find(string what)
+        public static Item Find(string what, System.Func<Item, bool> preferred = null)
         {
             List<Item> items = Items();
+            return (preferred == null ? null : Match(items.Where(preferred).ToList(), what)) ?? Match(items, what);
+        }
+
+        private static Item Match(List<Item> items, string what)
+        {
             return items.FirstOrDefault(i => i.Name == what)
                 ?? items.FirstOrDefault(i => i.Element is Entry e && e.Placeholder == what)
                 ?? items.FirstOrDefault(i => i.Element is Button && i.Text == $"[button {what}]")

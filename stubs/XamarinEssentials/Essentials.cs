@@ -87,8 +87,6 @@ namespace Xamarin.Essentials
 
     public enum DeviceType
     {
-        Unknown = 0,
-        Physical = 1,
         Virtual = 2
     }
 
@@ -138,9 +136,6 @@ namespace Xamarin.Essentials
 
     public static class Vibration
     {
-        /// <summary>How many times the device vibrated.</summary>
-        public static int Count { get; private set; }
-
-        public static void Vibrate(double duration) { Count++; }
+        public static void Vibrate(double duration) { }
     }
 }

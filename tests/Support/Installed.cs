@@ -22,7 +22,8 @@ namespace dNav.Tests.Support
     {
         public const int LanvilorID = 7;
         public const int Pin = 1234;
-        public const long Fingerprint = 4242;
+        /// <summary>An install stores DateTime.UtcNow.Ticks as its fingerprint.</summary>
+        public static readonly long Fingerprint = new DateTime(2026, 12, 1, 0, 0, 0, DateTimeKind.Utc).Ticks;
         public const int BasalDrug = 111, BolusDrug = 136, PremixedDrug = 161;
         private static readonly object Gate = new object();
 
