@@ -302,6 +302,8 @@ namespace dNav
 
 		protected override void OnSleep ()
 		{
+			if (DB == null) { base.OnSleep (); return; }
+
 			DBG_PAGEFLOW ("App.OnSleep", DISAPPEAR, "MainPage=" + MainPage.GetType().Name);
 
 			const string ME = "OnSleep";
@@ -391,6 +393,8 @@ namespace dNav
 		protected override void OnResume ()
 		{
 			const string ME = "OnResume";
+
+			if (DB == null) { base.OnResume (); return; }
 
 			System.Diagnostics.Stopwatch stopW = new System.Diagnostics.Stopwatch ();
 			stopW.Start ();
