@@ -67,8 +67,8 @@ namespace dNav.Database
                 try
                 {
                     var ret = database.ExecuteScalar<int>("PRAGMA cipher_migrate;");
-                    if (ret == 0)
-                        isOkay = true;
+                    if (ret != 0)
+                        isOkay = false;
                 }
                 catch (Exception )
                 {
