@@ -21,6 +21,8 @@ namespace dNav.Network
         private static readonly string UNKNOWN_API_KEY = "bogus value";
         private static string _apikey = UNKNOWN_API_KEY;
 
+        private static readonly HttpClientHandler _sharedHandler = new HttpClientHandler { UseCookies = false };
+
         private const string APIKeyHeaderKey = "x-api-key";
         private const string VersionInfoHeaderKey = "x-app-version";
         private const string AppFingerprintHeaderKey = "x-app-fingerprint";
@@ -81,7 +83,7 @@ namespace dNav.Network
                 // empty each time. That is why every caller adds its headers again straight after
                 // getting the client.
                 var baseAddressToUse = string.IsNullOrEmpty(_wsAPI) ? "https://bogus.backend.example/api/" : _wsAPI;
-                var client = new HttpClient
+                var client = new HttpClient(_sharedHandler, false)
                 {
                     BaseAddress = new Uri(baseAddressToUse)
                 };
