@@ -133,6 +133,7 @@ namespace dNav.Network
             // Marks the second attempt in the URL so the server can tell the retry apart from the
             // first request.
             endpoint += "&take2";
+            contentToPost = new StringContent(serializedPostData, Encoding.UTF8, EncodedMediaType);
             result = await Client.PostAsync(endpoint, contentToPost);
 
             if (result.IsSuccessStatusCode)
@@ -171,6 +172,7 @@ namespace dNav.Network
           {
             await TimerManager.DelayAsync(500, 1500);
             endpoint += "&take2";
+            contentToPost = new StringContent(serializedPostData, Encoding.UTF8, EncodedMediaType);
             result = await Client.PostAsync(endpoint, contentToPost);
           }
 
