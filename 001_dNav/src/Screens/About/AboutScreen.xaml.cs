@@ -208,7 +208,7 @@ namespace dNav.Screens.About
                 var lastSyncLocal = lastSync.ToLocalTime();
                 string ans;
                 // MinValue marks that no sync has happened yet.
-                if (lastSyncLocal == DateTime.MinValue)
+                if (lastSync == DateTime.MinValue)
                 {
                     ans = ConfigConstants.About_NeverText;
                 }
