@@ -142,6 +142,8 @@ namespace dNav.Screens.BGReading
             // Recorded before navigating so that an OnAppearing during the move to the summary
             // takes the early return instead of restarting the timeout.
             SetTransOutReason(LEFT_WHY.Timeout, "AppSaysIHaveTimedOut", "Will push E4");
+            isNavigating = true;
+            MainThread.BeginInvokeOnMainThread(() => btnNext.IsEnabled = false);
 
             glucoseEntryModel.AddScreenToSequence('t');
             SummaryPage E4 = new SummaryPage(navPageForE1toE4, glucoseEntryModel, 0);
