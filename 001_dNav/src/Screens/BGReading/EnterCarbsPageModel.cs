@@ -52,9 +52,8 @@ namespace dNav.Screens.BGReading
             set
             {
                 _carbsInput = value;
-                // Here Next follows only whether the text is non-empty. IsCarbsValid and
-                // IsDoingNextButtonClick are consulted again only when one of them is next set.
-                IsNextEnabled = !String.IsNullOrEmpty(CarbsInput);
+                // Here Next requires non-empty text, a valid carbs value and no click in progress.
+                IsNextEnabled = !String.IsNullOrEmpty(CarbsInput) && ShouldNextBeEnabled;
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(CarbsInput)));
             }
         }
@@ -89,6 +88,7 @@ namespace dNav.Screens.BGReading
             {
                 lastCarbsInput = -1;
                 IsCarbsValid = false;
+                return;
             }
             int.TryParse(CarbsInput, out int carbsInputValue);
             if ((carbsInputValue < 0 && !string.IsNullOrEmpty(CarbsInput)))
