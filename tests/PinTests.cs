@@ -9,8 +9,10 @@ namespace dNav.Tests
         [Fact]
         public void WrongPinIsRefusedAndTheRightOneOpensHome()
         {
-            JobRun run = JobRun.Start(Regimen.Regimen1, "type pinEntry 9999\ntype pinEntry 1234");
+            JobRun run = JobRun.Start(Regimen.Regimen1, "type pinEntry 9999\ntype pinEntry 12.4\ntype pinEntry 1234");
             Assert.Contains("Invalid PIN", run.After("type pinEntry 9999"));
+            // Four characters that are not all digits are no PIN; the entry keeps the digits.
+            Assert.DoesNotContain("\n! ", run.Screens);
             Assert.Contains("(HomePage)", run.Last);
         }
 

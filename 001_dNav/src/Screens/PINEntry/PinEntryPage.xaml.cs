@@ -229,7 +229,7 @@ namespace dNav.Screens.PINEntry
         {
             if (pinEntry.Text != null && pinEntry.Text.Length == 4)
             {
-                if (!string.IsNullOrWhiteSpace(pinEntry.Text) && user.PIN == Convert.ToInt32(pinEntry.Text))
+                if (!string.IsNullOrWhiteSpace(pinEntry.Text) && int.TryParse(pinEntry.Text, out int enteredPin) && user.PIN == enteredPin)
                 {
                     StopTimer();
                     ((App)Application.Current).ResumeWhereUserWasOrStartHomePage(true);
