@@ -277,8 +277,8 @@ namespace dNav
                 var allIDFs = new List<IdfDTOSaaS>();
                 foreach (var idf in scenario.IDFs)
                 {
-                    // Inside this block, (!idf.IsPartial).Value throws when IsPartial is null. The
-                    // catch then skips the whole state reset without a signal.
+                    // Inside this block, a null IsPartial is treated as not partial, so the IDF
+                    // is sent as a full update.
                     if (idf.IsResultOfTitration == false)
                     {
                         var saaSIDF = new IdfDTOSaaS
@@ -289,7 +289,7 @@ namespace dNav
                             DinnerCarbRatio = idf.DinnerCarbRatio,
                             DinnerDose = idf.DinnerDose,
                             IsExternalIdf = idf.IsExternal,
-                            IsFullUpdate = (!idf.IsPartial).Value,
+                            IsFullUpdate = !(idf.IsPartial ?? false),
                             IsIgnoreMe = false,
                             LongActingDose = idf.LongActingDose,
                             LongActingDrugType = idf.BasalDrug1up,
