@@ -17,6 +17,8 @@ namespace Android.Content
         public virtual Context ApplicationContext => Android.App.Application.Context;
         public virtual string PackageName => PackageManager.Manifest.Attribute("package")?.Value;
         public virtual PackageManager PackageManager { get; } = new PackageManager();
+        /// <summary>No resources are built here, so the manifest names no icon and Icon is 0.</summary>
+        public virtual ApplicationInfo ApplicationInfo { get; } = new ApplicationInfo();
 
         /// <summary>Intents started here are printed.</summary>
         public virtual void StartActivity(Intent intent)
@@ -135,6 +137,11 @@ namespace Android.Content.PM
         public long LongVersionCode { get; internal set; }
         [Obsolete("deprecated: use LongVersionCode")]
         public int VersionCode => (int)LongVersionCode;
+    }
+
+    public class ApplicationInfo
+    {
+        public int Icon { get; internal set; }
     }
 
     public class PackageManager

@@ -102,7 +102,7 @@ namespace dNav.Droid.FCMClient
                 notificationBuilder = new Android.App.Notification.Builder(this);
             }
             notificationBuilder = notificationBuilder
-                .SetSmallIcon(2131165508)
+                .SetSmallIcon(ApplicationInfo.Icon)
                 .SetContentTitle(CHANNEL_NAME)
                 .SetContentText(strMsg)
                 .SetAutoCancel(true)
