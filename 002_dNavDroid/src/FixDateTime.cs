@@ -20,7 +20,7 @@ namespace dNav.Droid
                 string msg;
                 DateTime dt1 = DateTime.Now;
                 DateTime dtm1 = DateTime.UtcNow;
-                var df = new SimpleDateFormat("yyyy,MM,dd,HH,mm,ss");
+                var df = new SimpleDateFormat("yyyy,MM,dd,HH,mm,ss", Locale.Us);
                 Date d2 = new Date(JavaSystem.CurrentTimeMillis());
                 string s2 = df.Format(d2);
                 string[] parts = s2.Split(',');

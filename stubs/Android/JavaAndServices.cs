@@ -22,15 +22,23 @@ namespace Java.Util
         public Date(long millis) { Millis = millis; }
         public long Millis { get; }
     }
+
+    public class Locale
+    {
+        public static Locale Us { get; } = new Locale();
+    }
 }
 
 namespace Java.Text
 {
-    /// <summary>Formats a date in local time; the pattern letters used here mean the same in .NET.</summary>
+    /// <summary>
+    /// Formats a date in local time; the pattern letters used here mean the same in .NET, which
+    /// writes Latin digits in every locale.
+    /// </summary>
     public class SimpleDateFormat
     {
         private readonly string pattern;
-        public SimpleDateFormat(string pattern) { this.pattern = pattern; }
+        public SimpleDateFormat(string pattern, Java.Util.Locale locale) { this.pattern = pattern; }
         public string Format(Java.Util.Date date) => DateTimeOffset.FromUnixTimeMilliseconds(date.Millis).LocalDateTime.ToString(pattern);
     }
 }
