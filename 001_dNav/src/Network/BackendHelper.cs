@@ -715,7 +715,7 @@ namespace dNav.Network
             AddAPIAuthHeaders(Client.DefaultRequestHeaders);
 
             string relativeURIString;
-            StringContent stringContentToSend;
+            string jsonStr;
 
             // The URI and body are built once before the loop, so a serialization failure returns
             // Failed without any network call. The scenarioID is still carried in the failed
@@ -724,9 +724,7 @@ namespace dNav.Network
             {
                 relativeURIString = string.Format(PostScenarioResultParametrizedEndpoint, scenarioID,
                     runScenario1up);
-                string jsonStr = JsonConvert.SerializeObject(result);
-                stringContentToSend =
-                    new StringContent(jsonStr, Encoding.UTF8, EncodedMediaType);
+                jsonStr = JsonConvert.SerializeObject(result);
             }
             catch (Exception)
             {
@@ -742,11 +740,11 @@ namespace dNav.Network
             {
                 try
                 {
-                    // The same StringContent instance is resent on each retry. A non-success
-                    // status code returns at once and is never retried; only a thrown exception
-                    // leads to another attempt.
+                    // Each attempt sends a new StringContent, as a sent one may be disposed. A
+                    // non-success status code returns at once and is never retried; only a thrown
+                    // exception leads to another attempt.
                     HttpResponseMessage response = await Client.PostAsync(relativeURIString,
-                        stringContentToSend);
+                        new StringContent(jsonStr, Encoding.UTF8, EncodedMediaType));
                     if (response.IsSuccessStatusCode)
                     {
                         return ApiResponse<int>.Succeeded(scenarioID);
