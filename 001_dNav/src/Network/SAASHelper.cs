@@ -28,6 +28,7 @@ namespace dNav.Network
         private static string _apikey = UNKONWN_API_KEY;
 
         private static readonly string EncodedMediaType = "application/json";
+        private static readonly HttpClientHandler _sharedHandler = new HttpClientHandler { UseCookies = false };
         private static readonly string UpdateDosageEndpoint = "PHEs";
         private static readonly string PostIDFEndpoint = "IDFs";
         /// <summary>
@@ -64,7 +65,7 @@ namespace dNav.Network
                 // expected to fail, which bumps the failure count.
                 string endPoint = string.IsNullOrEmpty(_wsSaaSAPI) ? "https://bogus.api.example/api/" : _wsSaaSAPI;
 
-                HttpClient client = new HttpClient
+                HttpClient client = new HttpClient(_sharedHandler, false)
                 {
                     BaseAddress = new Uri(endPoint)
                 };
