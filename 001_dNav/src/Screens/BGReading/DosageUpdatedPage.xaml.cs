@@ -136,6 +136,8 @@ namespace dNav.Screens.BGReading
             App.DB.LogDebugIf(LOGBIT, CLASS, ME, "App class said I timed out, while app is in fg");
 
             SetTransOutReason(LEFT_WHY.Timeout, "AppSaysIHaveTimedOut", "Will push " + (_timeoutTakesUserToSummary ? "E4" : "E3"));
+            isNavigating = true;
+            MainThread.BeginInvokeOnMainThread(() => btnNext.IsEnabled = false);
 
             glucoseEntryModel.AddScreenToSequence('t');
 
@@ -175,6 +177,8 @@ namespace dNav.Screens.BGReading
             App.DB.LogDebugIf(LOGBIT, CLASS, ME, $"App class said I timed out (by extra {pastTimeroutNumberOfSeconds} seconds) with app NOT in fg...heading to {(_timeoutTakesUserToSummary ? "E4" : "E3")}");
 
             SetTransOutReason(LEFT_WHY.Timeout, "AppSaysIHaveTimedOut", "Will go on to " + (_timeoutTakesUserToSummary ? "E4" : "E3"));
+            isNavigating = true;
+            MainThread.BeginInvokeOnMainThread(() => btnNext.IsEnabled = false);
 
             glucoseEntryModel.AddScreenToSequence('t');
 

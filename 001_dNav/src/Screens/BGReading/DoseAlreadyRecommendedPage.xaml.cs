@@ -176,6 +176,8 @@ namespace dNav.Screens.BGReading
             int LOGGING = UserDTO.LOGBIT_OnStartOnSleepOnResume | UserDTO.LOGBIT_BioTelBlackoutResumeSleep;
             App.DB.LogDebugIf(LOGGING, this.CLASS, ME, string.Format("App class said I timed out (by extra {0} seconds) with app NOT in fg...heading to E4", pastTimeroutNumberOfSeconds));
             SetTransOutReason(LEFT_WHY.Timeout, "AppSaysIHaveTimedOut", "Will go on to E4");
+            isNavigating = true;
+            MainThread.BeginInvokeOnMainThread(() => btnNext.IsEnabled = false);
 
             glucoseEntryModel.AddScreenToSequence('t');
             // Unlike the foreground timeout, which passes 0, the seconds past the timeout are
