@@ -81,8 +81,9 @@ namespace dNav
                 // Get the info we need for the Cloud API and add it to the post. 
                 if (titrationLocation == TitrationLocation.InCloud)
                 {
-                    // This call is waited on synchronously inside the async method.
-                    var apiInfo = SAASHelper.AttemptGetApiInfo().GetAwaiter().GetResult();
+                    // Waited on synchronously. It runs on a worker thread, because this runs on
+                    // the main thread, which would otherwise wait for its own continuation.
+                    var apiInfo = Task.Run(() => SAASHelper.AttemptGetApiInfo()).GetAwaiter().GetResult();
                     if (apiInfo != null)
                     {
                         // Convert.ToDateTime throws on an unparseable string. The catch below
@@ -334,8 +335,9 @@ namespace dNav
                     IDFs = allIDFs,
                     PHEs = allPHEs
                 };
-                // Waited on synchronously, so the reset finishes before the UpdateDosage call.
-                SAASHelper.ConfigResetState(newState).GetAwaiter().GetResult();
+                // Waited on synchronously, on a worker thread as above, so the reset finishes
+                // before the UpdateDosage call.
+                Task.Run(() => SAASHelper.ConfigResetState(newState)).GetAwaiter().GetResult();
             }
             catch {}
         }
