@@ -104,6 +104,30 @@ namespace dNav.Tests
         }
 
         [Fact]
+        public void CloudScenarioSendsItsStartingStateFirst()
+        {
+            var user = new ServerUser();
+            user.User.AlgorithmRunLocation = 2;
+            user.RunScenario = new RunScenarioDTO
+            {
+                RunScenario1up = 9,
+                Scenarios = new[]
+                {
+                    new ScenarioDTO
+                    {
+                        Scenario1up = 4, CDorUD = "UD", Name = "T1 low", TestNumber = "T1", NowDtm = new DateTime(2026, 12, 2, 8, 0, 1),
+                        // A prescription that does not say whether it is partial is sent as a full one.
+                        IDFs = new[] { new IdfDTO { Scenario1up = 4, Timestamp = new DateTime(2026, 12, 1, 8, 0, 0), Regimen = 1, IsExternal = true, BasalDrug1up = Installed.BasalDrug, LongActingDose = 20 } },
+                        PHEs = new[] { new PheDTO { Timestamp = new DateTime(2026, 12, 2, 8, 0, 0), GlucoseMgPerDl = 50, GlucoseEventType1up = 1 } }
+                    }
+                }
+            };
+            JobRun run = JobRun.Start(Regimen.Regimen1, Pin + "wait 6", user, localRunLocation: 2);
+            Assert.Contains("POST /saas/Config/ResetState/7?Id=7&Scenario1up=4&ExtraData=T1", run.ServerLog);
+            Assert.Contains("\"IsFullUpdate\":true", run.ServerLog);
+        }
+
+        [Fact]
         public void OldBuildsAreToldToUpdate()
         {
             JobRun forced = JobRun.Start(Regimen.Regimen1, Pin + "wait 2", appVersionReqs: "1.4|95|1.4|95");
