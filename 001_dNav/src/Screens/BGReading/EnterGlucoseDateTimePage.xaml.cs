@@ -133,7 +133,7 @@ namespace dNav.Screens.BGReading
         /// </summary>
         private void OnTapGestureRecognizerTapped(object sender, EventArgs args)
         {
-            ((App)App.Current).FormTimeout_ResetTimer(App.FORMS_WITH_TIMEOUT.E1, 180, 0,
+            ((App)App.Current).FormTimeout_ResetTimer(App.FORMS_WITH_TIMEOUT.E1, Constants.E1E2E2_5E5TimeoutInSeconds, 0,
                 AppSaysIHaveTimedOut);
         }
 
@@ -198,7 +198,7 @@ namespace dNav.Screens.BGReading
                     return;
                 }
 
-                ((App)Application.Current).FormTimeout_StartTimer(App.FORMS_WITH_TIMEOUT.E1, 180, 0, AppSaysIHaveTimedOut);
+                ((App)Application.Current).FormTimeout_StartTimer(App.FORMS_WITH_TIMEOUT.E1, Constants.E1E2E2_5E5TimeoutInSeconds, 0, AppSaysIHaveTimedOut);
 
                 await MakeSureBGEntryIsInFocus();
                 ((App)Application.Current).StartingE1SoHonorFormActivityNow();   
@@ -229,11 +229,11 @@ namespace dNav.Screens.BGReading
 
                 if (_transOutReason == LEFT_WHY.Help) {
                     // returned from Help, restart TM
-                    ((App)Application.Current).FormTimeout_StartTimer(App.FORMS_WITH_TIMEOUT.E1, 180, 0, AppSaysIHaveTimedOut);
+                    ((App)Application.Current).FormTimeout_StartTimer(App.FORMS_WITH_TIMEOUT.E1, Constants.E1E2E2_5E5TimeoutInSeconds, 0, AppSaysIHaveTimedOut);
 
                 } else if (_transOutReason == LEFT_WHY.Next) {
                     // returned from E2, restart TM
-                    ((App)Application.Current).FormTimeout_StartTimer(App.FORMS_WITH_TIMEOUT.E1, 180, 0, AppSaysIHaveTimedOut);
+                    ((App)Application.Current).FormTimeout_StartTimer(App.FORMS_WITH_TIMEOUT.E1, Constants.E1E2E2_5E5TimeoutInSeconds, 0, AppSaysIHaveTimedOut);
                     await MakeSureBGEntryIsInFocus();
 
                 } else {
@@ -329,7 +329,7 @@ namespace dNav.Screens.BGReading
                 ContainingNavigation = navPageForE1toE4,
 
                 E1to7IAm = App.FORMS_WITH_TIMEOUT.E1_HELP,
-                SimulateBackAfterTheseNumSeconds = 180,
+                SimulateBackAfterTheseNumSeconds = Constants.E1E2E2_5E5TimeoutInSeconds,
                 TellCallerThatBackWaSimulated = backWasSimulated
             }, Constants.AnimatedTransitionsBetweenScreens);
 
@@ -345,14 +345,14 @@ namespace dNav.Screens.BGReading
             // and after leaving for Help, Next or Back, the reason differs, so edits made by code
             // then do not restart a timer that was cancelled.
             if (_transOutReason == LEFT_WHY.StayingHere) {
-                ((App)Application.Current).FormTimeout_ResetTimer(App.FORMS_WITH_TIMEOUT.E1, 180, 0, AppSaysIHaveTimedOut);
+                ((App)Application.Current).FormTimeout_ResetTimer(App.FORMS_WITH_TIMEOUT.E1, Constants.E1E2E2_5E5TimeoutInSeconds, 0, AppSaysIHaveTimedOut);
             }
         }
 
         private void GlucoseEntry_TextChanged(object sender, TextChangedEventArgs e)
         {
             if (_transOutReason == LEFT_WHY.StayingHere) {
-                ((App)Application.Current).FormTimeout_ResetTimer(App.FORMS_WITH_TIMEOUT.E1, 180, 0, AppSaysIHaveTimedOut);
+                ((App)Application.Current).FormTimeout_ResetTimer(App.FORMS_WITH_TIMEOUT.E1, Constants.E1E2E2_5E5TimeoutInSeconds, 0, AppSaysIHaveTimedOut);
             }
 
             // An empty entry is marked invalid directly instead of validating the bound
@@ -375,7 +375,7 @@ namespace dNav.Screens.BGReading
         private void OnUserFinishedEnteringGlucose(object sender, EventArgs e)
         {
             if (_transOutReason == LEFT_WHY.StayingHere) {
-                ((App)Application.Current).FormTimeout_ResetTimer(App.FORMS_WITH_TIMEOUT.E1, 180, 0, AppSaysIHaveTimedOut);
+                ((App)Application.Current).FormTimeout_ResetTimer(App.FORMS_WITH_TIMEOUT.E1, Constants.E1E2E2_5E5TimeoutInSeconds, 0, AppSaysIHaveTimedOut);
             }
 
             if (string.IsNullOrEmpty(glucoseEntry.Text))

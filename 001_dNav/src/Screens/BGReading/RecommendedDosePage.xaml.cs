@@ -73,7 +73,7 @@ namespace dNav.Screens.BGReading
 
         private void OnTapGestureRecognizerTapped(object sender, EventArgs args)
         {
-            ((App) Application.Current).FormTimeout_ResetTimer(App.FORMS_WITH_TIMEOUT.E3, 180.0, 0.0, AppSaysIHaveTimedOut);
+            ((App) Application.Current).FormTimeout_ResetTimer(App.FORMS_WITH_TIMEOUT.E3, Constants.RecommendedDoseTimeoutInSeconds, 0.0, AppSaysIHaveTimedOut);
         }
 
         private async void HelpPressed(object sender, EventArgs e)
@@ -102,7 +102,7 @@ namespace dNav.Screens.BGReading
                     HasBackButton = true,
                     ContainingNavigation = navPageForE1toE4,
                     E1to7IAm = App.FORMS_WITH_TIMEOUT.E3_HELP,
-                    SimulateBackAfterTheseNumSeconds = 180,
+                    SimulateBackAfterTheseNumSeconds = Constants.RecommendedDoseTimeoutInSeconds,
                     TellCallerThatBackWaSimulated = backWasSimulated
                 }, Constants.AnimatedTransitionsBetweenScreens);
 
@@ -118,7 +118,7 @@ namespace dNav.Screens.BGReading
             // save over an entry that is being deleted or finalised.
             if (!isNavigating)
             {
-                ((App) Application.Current).FormTimeout_ResetTimer(App.FORMS_WITH_TIMEOUT.E3, 180.0, 0.0, AppSaysIHaveTimedOut);
+                ((App) Application.Current).FormTimeout_ResetTimer(App.FORMS_WITH_TIMEOUT.E3, Constants.RecommendedDoseTimeoutInSeconds, 0.0, AppSaysIHaveTimedOut);
 
                 // The dose is changed with no lower or upper bound, so repeated presses can make
                 // it zero or negative.
@@ -133,7 +133,7 @@ namespace dNav.Screens.BGReading
         {
             if (!isNavigating)
             {
-                ((App) Application.Current).FormTimeout_ResetTimer(App.FORMS_WITH_TIMEOUT.E3, 180.0, 0.0, AppSaysIHaveTimedOut);
+                ((App) Application.Current).FormTimeout_ResetTimer(App.FORMS_WITH_TIMEOUT.E3, Constants.RecommendedDoseTimeoutInSeconds, 0.0, AppSaysIHaveTimedOut);
 
                 ++pageModel.DoseUserIsTaking;
                 glucoseEntryModel.DoseTakenByUser = pageModel.DoseUserIsTaking;
@@ -173,7 +173,7 @@ namespace dNav.Screens.BGReading
                 }
                 else
                 {
-                    ((App) Application.Current).FormTimeout_StartTimer(App.FORMS_WITH_TIMEOUT.E3, 180.0, _secondsAlreadyDoneOnTimer, AppSaysIHaveTimedOut);
+                    ((App) Application.Current).FormTimeout_StartTimer(App.FORMS_WITH_TIMEOUT.E3, Constants.RecommendedDoseTimeoutInSeconds, _secondsAlreadyDoneOnTimer, AppSaysIHaveTimedOut);
                     // The seconds carried over from the earlier screens only count toward this
                     // screen's first timer. Later restarts begin from 0.0.
                     _secondsAlreadyDoneOnTimer = 0.0;
@@ -196,11 +196,11 @@ namespace dNav.Screens.BGReading
 
                 if (_transOutReason == LEFT_WHY.Help)
                 {
-                    ((App) Application.Current).FormTimeout_StartTimer(App.FORMS_WITH_TIMEOUT.E3, 180.0, 0.0, AppSaysIHaveTimedOut);
+                    ((App) Application.Current).FormTimeout_StartTimer(App.FORMS_WITH_TIMEOUT.E3, Constants.RecommendedDoseTimeoutInSeconds, 0.0, AppSaysIHaveTimedOut);
                 }
                 else if (_transOutReason == LEFT_WHY.Next)
                 {
-                    ((App) Application.Current).FormTimeout_StartTimer(App.FORMS_WITH_TIMEOUT.E3, 180.0, 0.0, AppSaysIHaveTimedOut);
+                    ((App) Application.Current).FormTimeout_StartTimer(App.FORMS_WITH_TIMEOUT.E3, Constants.RecommendedDoseTimeoutInSeconds, 0.0, AppSaysIHaveTimedOut);
                 }
             }
 
