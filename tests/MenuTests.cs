@@ -26,8 +26,15 @@ namespace dNav.Tests
             Assert.Contains("[row] Last sync label Today", run.After("tap About"));
             Assert.Contains("[picker 'Config picker instruction': Default | Plain; selected: Default]", run.After("tap Config", 5));
             Assert.Contains("==== Config changed title (DialogPage) ====\nConfig changed message", run.Last);
-            // The other set is in effect after a restart on the same data folder.
-            string restarted = PhoneProcess.Run(run.Home, Pin + "menu\ntap About\n" + Config + "tap Close me");
+            // The other set is in effect after a restart on the same data folder. Ignored readings are
+            // neither shown nor counted as left: 16 of 21 readings are kept, 10 shown.
+            Installed.WithDatabase(run.Home, db =>
+            {
+                for (int i = 0; i < 20; i++)
+                    db.AddPHE(new dNav.Database.PHE { Timestamp = System.DateTime.Now.AddDays(-2).AddHours(-i), EventType = PatientHistoryEventType.Other, Glucose = 100, IsIgnoreMe = i % 4 == 0 });
+            });
+            string restarted = PhoneProcess.Run(run.Home, Pin + "menu\ntap Logbook\nback\nmenu\ntap About\n" + Config + "tap Close me");
+            Assert.Contains("Other 100 mg/dL\n[row] Last 6 readings", restarted);
             Assert.Contains("Plain 1.3 (92)", restarted);
             Assert.Contains("killed]", restarted);
         }
@@ -44,7 +51,7 @@ namespace dNav.Tests
         public void ReleasedLicenceWipesTheUser()
         {
             JobRun run = JobRun.Start(Regimen.Regimen1, Pin + "menu\ntap User profile\ntap Release licence\ntap Next\ntype licenseEntry 123456\ntype codeEntry 1234\ntap Release licence");
-            Assert.Contains("==== Release licence (DialogPage) ====\nWorked", run.Last);
+            Assert.Contains("==== Release licence (DialogPage) ====\n[image dnav_logo]\n  \nWorked", run.Last);
             Assert.Contains("(InstallationPage) ====", PhoneProcess.Run(run.Home, ""));
         }
 

@@ -40,13 +40,7 @@ namespace dNav.Tests
         public void OldDatabaseIsUpgradedWithItsStoredKeysAndTheInstallIsRefused()
         {
             using var server = new BackendProcess(new { Configurations = BackendProcess.Configurations, Users = new[] { new ServerUser() } });
-            string home = Installed.NewHome();
-            using (var old = new SQLite.SQLiteConnection(Path.Combine(home, "sqlcipher.db")))
-            {
-                old.CreateTable<dNav.Database.UserDemographic>();
-                old.Insert(new dNav.Database.UserDemographic { LanvilorID = Installed.LanvilorID, LicenseKey = "123456", ConfirmationCode = "1234", IsLicenseActive = true });
-            }
-            string screen = PhoneProcess.Run(home, "wait 1", server.Registry);
+            string screen = PhoneProcess.Run(OldHome(), "wait 1", server.Registry);
             Assert.Contains("(InstallationPage) ====", screen);
             Assert.Contains("GET /backend/users/7/Heartbeat/", server.Log);
             Assert.Contains("/987/654/", server.Log);
@@ -55,12 +49,30 @@ namespace dNav.Tests
         }
 
         [Fact]
+        public void OldDatabaseWhoseKeyNoServerKnowsEndsOnTheFailurePage()
+        {
+            using var server = new BackendProcess(new { Configurations = BackendProcess.Configurations });
+            string screen = PhoneProcess.Run(OldHome(), "wait 1", server.Registry);
+            Assert.Contains("(InstallationSuccessPage) ====\n[image dnav_logo]\nError connecting to d-Nav server.", screen);
+        }
+
+        /// <summary>A data folder holding a build-53 database: its user table alone, with the stored keys.</summary>
+        private static string OldHome()
+        {
+            string home = Installed.NewHome();
+            using var old = new SQLite.SQLiteConnection(Path.Combine(home, "sqlcipher.db"));
+            old.CreateTable<dNav.Database.UserDemographic>();
+            old.Insert(new dNav.Database.UserDemographic { LanvilorID = Installed.LanvilorID, LicenseKey = "123456", ConfirmationCode = "1234", IsLicenseActive = true });
+            return home;
+        }
+
+        [Fact]
         public void NoUserStopsAtTheLicenceIssue()
         {
             string home = Installed.Home(Installed.Prescription(Regimen.Regimen1));
             Installed.WithDatabase(home, db => db.DeleteOldUserDemographic());
             string screen = PhoneProcess.Run(home, "");
-            Assert.Contains("==== License issue (DialogPage) ====\nLicense doesnt exist", screen);
+            Assert.Contains("==== License issue (DialogPage) ====\n[image dnav_logo]\n  \nLicense doesnt exist", screen);
         }
 
         [Fact]
@@ -69,10 +81,10 @@ namespace dNav.Tests
             var user = new ServerUser();
             user.User.AppFingerprint = Installed.Fingerprint + 1;
             JobRun run = JobRun.Start(Regimen.Regimen1, "type pinEntry 1234\nwait 2", user);
-            Assert.Contains("License on another device\n[button Next]", run.After("wait 2"));
+            Assert.Contains("[image dnav_logo]\n  \nLicense on another device\n[button Next]", run.After("wait 2"));
             // A restart stops at the same page before the PIN, and its Next wipes this install.
             string restarted = PhoneProcess.Run(run.Home, "tap Next");
-            Assert.StartsWith("==== License issue (DialogPage) ====\nLicense on another device\n[button Next]", restarted);
+            Assert.StartsWith("==== License issue (DialogPage) ====\n[image dnav_logo]\n  \nLicense on another device\n[button Next]", restarted);
             Assert.Contains("(InstallationPage) ====", PhoneProcess.Run(run.Home, ""));
         }
 
@@ -82,7 +94,7 @@ namespace dNav.Tests
             var user = new ServerUser();
             user.User.IsLicenseActive = false;
             JobRun run = JobRun.Start(Regimen.Regimen1, "type pinEntry 1234\nwait 2", user);
-            Assert.Contains("==== License issue (DialogPage) ====\nLicense is disabled", run.Last);
+            Assert.Contains("==== License issue (DialogPage) ====\n[image dnav_logo]\n  \nLicense is disabled", run.Last);
             Assert.Contains("License is disabled", PhoneProcess.Run(run.Home, ""));
         }
 

@@ -22,11 +22,18 @@ namespace dNav.Screens
 
         public Thickness PagePadding { get { return ConfigConstants.DP_PagePadding; } }
 
-        /// <summary>
-        /// This setter raises no PropertyChanged, so a change made after the view has bound is not
-        /// shown.
-        /// </summary>
-        public bool IsLogoVisible { get; set; }
+        public bool IsLogoVisible
+        {
+            get
+            { return _isLogoVisible; }
+            set
+            {
+                _isLogoVisible = value;
+
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("IsLogoVisible"));
+            }
+        }
+        private bool _isLogoVisible;
 
         public string ImageName { get { return ConfigConstants.Install_ImageName; } }
 

@@ -165,7 +165,7 @@ namespace dNav.Screens.Installation
                 // A failed upgrade takes precedence over any build-specific message.
                 if (!this.UpgradeSuccessful)
                 {
-                    return _selectedConfig.ErrorRegisteringTryAgainText;
+                    return _selectedConfig?.ErrorRegisteringTryAgainText ?? ConfigConstants.Install_CantHitGlobalRegistry;
                 }
 
                 // Any other build number, including the default 0, falls through to the standard

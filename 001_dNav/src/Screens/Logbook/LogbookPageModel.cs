@@ -63,16 +63,13 @@ namespace dNav.Screens.Logbook
                 // so no button appears when the list ends exactly here.
                 if (numToAdd-- == 0) {
                     string moreText;
-                    // list.Count includes ignored entries, so this can exceed the readings left.
-                    // With 25 in the list, 20 shown and 10 per page, it is 5 and the "last N" text
-                    // is used.
-                    int numberLeft = list.Count - numRows;
+                    int numberLeft = list.FindAll(p => !p.IsIgnoreMe).Count - numRows;
                     if (ConfigConstants.Logbook_NumToAddEachTime >= numberLeft)  {
                         moreText = string.Format(ConfigConstants.Logbook_LastN, numberLeft);
                     }
                     else {
                         moreText = string.Format(ConfigConstants.Logbook_NextNOfTotal, 
-                            ConfigConstants.Logbook_NumToAddEachTime, list.Count - numRows);
+                            ConfigConstants.Logbook_NumToAddEachTime, numberLeft);
                     }
                     Entry moreEntry = new Entry { 
                         IsReadingEntry = false, IsMoreButton = true, ShowMoreLabel = moreText, 

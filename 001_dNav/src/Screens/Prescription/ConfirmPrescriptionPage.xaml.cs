@@ -140,8 +140,9 @@ namespace dNav.Screens.Prescription
                 // stores in SyncedToServerSaaSUTC.
                 idf.RowUpdateDtmUTC_Phone = new DateTime(1, 1, 1);
                 // The prescription is saved locally before the server post. On failure the page
-                // stays open, so pressing Accept again calls AddIDF again for the same idf.
-                App.Database.AddIDF(idf);
+                // stays open, and pressing Accept again keeps the row already stored.
+                if (idf.LocalID == 0)
+                    App.Database.AddIDF(idf);
 
                 PushPrescriptionDTO dto = new PushPrescriptionDTO(idf)
                 {

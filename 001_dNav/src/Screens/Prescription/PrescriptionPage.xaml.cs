@@ -55,7 +55,7 @@ namespace dNav.Screens.Prescription
             _buttonPressed = true;
             // A regimen not listed in the switch leaves the dialog with an empty message.
             var message = "";
-            switch (((PrescriptionPageModel)BindingContext).CurrentPrescription.Regimen)
+            switch (((PrescriptionPageModel)BindingContext).CurrentPrescription?.Regimen)
             {
                 case Regimen.Regimen1:
                     message = ConfigConstants.IDF_R1_HelpMsg;
