@@ -94,12 +94,16 @@ namespace dNav.Tests
         [Fact]
         public void DoseChangedByTitrationSaysDosageUpdated()
         {
+            // A reading of 60 is not low: the next one compares its dose with that reading's.
             DateTime now = DateTime.Now;
             JobRun run = JobRun.Start(Regimen.Regimen1, Pin
-                + "tap Enter glucose\ntype glucoseEntry 150\n" + At(now.AddHours(-2)) + "tap Next\ntap Bedtime\ntap Next\ntap Next\ntap Done\n"
-                + "tap Enter glucose\ntype glucoseEntry 50\n" + At(now.AddHours(-1)) + "tap Next\ntap Breakfast\ntap Next\ntap Next\ntap Done\n"
-                + "tap Enter glucose\ntype glucoseEntry 150\ntap Next\ntap Bedtime\ntap Next\ntap Next");
+                + "tap Enter glucose\ntype glucoseEntry 150\n" + At(now.AddHours(-3)) + "tap Next\ntap Bedtime\ntap Next\ntap Next\ntap Done\n"
+                + "tap Enter glucose\ntype glucoseEntry 50\n" + At(now.AddHours(-2)) + "tap Next\ntap Breakfast\ntap Next\ntap Next\ntap Done\n"
+                + "tap Enter glucose\ntype glucoseEntry 60\n" + At(now.AddHours(-1)) + "tap Next\ntap Bedtime\ntap Next\ntap Next\ntap Next\ntap Done\n"
+                + "tap Enter glucose\ntype glucoseEntry 150\ntap Next\ntap Bedtime\ntap Next");
             Assert.Contains("Your dosage for Bedtime was updated.", run.After("tap Next", 8));
+            Assert.Contains("Recommended dose for Bedtime\n18", run.After("tap Next", 9));
+            Assert.Contains("(RecommendedDosePage)", run.Last);
             Assert.Contains("Recommended dose for Bedtime\n18", run.Last);
         }
     }

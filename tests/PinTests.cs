@@ -19,8 +19,10 @@ namespace dNav.Tests
         [Fact]
         public void ResumingAsksForThePinAgain()
         {
-            JobRun run = JobRun.Start(Regimen.Regimen1, "type pinEntry 1234\nsleep\nresume");
-            Assert.Contains("(PinEntryPage)", run.Last);
+            // Away from an empty E1's Help, the PIN leads home.
+            JobRun run = JobRun.Start(Regimen.Regimen1, "type pinEntry 1234\ntap Enter glucose\ntap Help\nsleep\nresume\ntype pinEntry 1234");
+            Assert.Contains("(PinEntryPage)", run.After("resume"));
+            Assert.Contains("(HomePage)", run.Last);
         }
 
         [Fact]

@@ -756,7 +756,7 @@ namespace dNav
 					}
 
 					// E1-Help
-					if ((needCheckE1_DidItTimeOut == false) && (count > 2) && (navPage.Navigation.NavigationStack[count-1] is DialogPage)) {
+					if ((needCheckE1_DidItTimeOut == false) && (count > 1) && (navPage.Navigation.NavigationStack[count-1] is DialogPage)) {
 						EnterGlucoseDateTimePage e1Help = navPage.Navigation.NavigationStack[count-2] as EnterGlucoseDateTimePage;
 						if (e1Help != null) {
 							if (trackFormTimeout.HasFormTimedOut) {

@@ -9,19 +9,17 @@ namespace dNav
         public static TimerManager Shared = new TimerManager();
 
         /// <summary>
-        /// Blocks for a random delay of 500 to 599 milliseconds.
+        /// Blocks for a random delay of msMin to msMax milliseconds.
         /// Does nothing if msMin or msMax is below 1 or msMin is greater than msMax.
         /// </summary>
         public static void Delay(int msMin, int msMax)
         {
-            // The bounds only gate whether any delay happens; the wait itself is always 500 to 599
-            // ms.
             if(msMin <1 || msMax < 1 || msMin>msMax)
             {
                 return; 
             }
             // Blocks the calling thread; on the UI thread this can deadlock or freeze the app.
-            Task.Delay(randomGenerator.Next(100) + 500).Wait();
+            Task.Delay(randomGenerator.Next(msMin, msMax + 1)).Wait();
         }
 
         /// <summary>
@@ -34,7 +32,7 @@ namespace dNav
             {
                 return;
             }
-            await Task.Delay(randomGenerator.Next(100) + 500);
+            await Task.Delay(randomGenerator.Next(msMin, msMax + 1));
         }
 
         private static readonly System.Random randomGenerator = new System.Random();

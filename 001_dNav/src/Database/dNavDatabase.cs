@@ -679,9 +679,9 @@ namespace dNav.Database
         public PHE GetMostRecentPHEForEvent(PatientHistoryEventType patientHistoryEvent, bool ignoreLowGlucose)
         {
             string qstr = "";
-            // Glucose at 60 or below is left out when ignoreLowGlucose is true.
+            // Glucose below 60 is left out when ignoreLowGlucose is true.
             if (ignoreLowGlucose)
-                qstr= $"Select * from PHE where EventType = {(int)patientHistoryEvent} and Glucose > {(short)60} and IsWaitToSendBcNotFinalizedYet = false order by TimestampStr desc limit 1";
+                qstr= $"Select * from PHE where EventType = {(int)patientHistoryEvent} and Glucose >= {Constants.LowGlucoseThreshold_InMgDL} and IsWaitToSendBcNotFinalizedYet = false order by TimestampStr desc limit 1";
             else
                 qstr = $"Select * from PHE where EventType = {(int)patientHistoryEvent} and IsWaitToSendBcNotFinalizedYet = false order by TimestampStr desc limit 1";
 

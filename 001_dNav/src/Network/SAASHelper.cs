@@ -296,8 +296,7 @@ namespace dNav.Network
             }
             else
             {
-              // This delay is not awaited, so the retry below goes out immediately.
-              TimerManager.Delay(500, 1500);
+              await TimerManager.DelayAsync(500, 1500);
               endpoint += "&take2";
               response = await Client.GetAsync(endpoint);
               if (response.IsSuccessStatusCode)

@@ -56,7 +56,7 @@ namespace dNav.Screens.BGReading
             // Each tap restarts the E7 timeout with the same 15 and 0 values used when the timer
             // is first started in OnAppearing.
             XFmainApp.FormTimeout_ResetTimer(App.FORMS_WITH_TIMEOUT.E7,
-                15,
+                Constants.DosageUpdatedTimeBeforeTransitioningInSeconds,
                 0,
                 AppSaysIHaveTimedOut);
         }
@@ -92,7 +92,7 @@ namespace dNav.Screens.BGReading
                 else
                 {
                     ((App)Application.Current).FormTimeout_StartTimer(App.FORMS_WITH_TIMEOUT.E7,
-                    15,
+                    Constants.DosageUpdatedTimeBeforeTransitioningInSeconds,
                     0,
                     () =>
             {

@@ -63,7 +63,7 @@ namespace dNav.Screens.BGReading
             App app = (App)App.Current;
             // Any tap on the grid or message restarts the 15-second E6 timeout, so the page only
             // times out after 15 seconds with no touch.
-            app.FormTimeout_ResetTimer(App.FORMS_WITH_TIMEOUT.E6, 15d, 0d, new Action(this.AppSaysIHaveTimedOut));
+            app.FormTimeout_ResetTimer(App.FORMS_WITH_TIMEOUT.E6, Constants.DoseAlreadyRecommendedTimeBeforeTransitioningInSeconds, 0d, new Action(this.AppSaysIHaveTimedOut));
         }
 
         protected override void OnAppearing()
@@ -94,7 +94,7 @@ namespace dNav.Screens.BGReading
                 else
                 {
                     App app = (App)App.Current;
-                    app.FormTimeout_StartTimer(App.FORMS_WITH_TIMEOUT.E6, 15d, 0d, new Action(this.AppSaysIHaveTimedOut));
+                    app.FormTimeout_StartTimer(App.FORMS_WITH_TIMEOUT.E6, Constants.DoseAlreadyRecommendedTimeBeforeTransitioningInSeconds, 0d, new Action(this.AppSaysIHaveTimedOut));
                 }
             }
             else

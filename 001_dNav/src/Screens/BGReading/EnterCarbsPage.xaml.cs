@@ -363,11 +363,14 @@ namespace dNav.Screens.BGReading
                                                                                           eventType,
                                                                                           pageModel.Carbs);
                     // On failure the page stays put with no push. Setting StayingHere lets typing
-                    // reset the inactivity timer again, but the timer was cancelled above and is
-                    // not restarted on this path.
+                    // reset the inactivity timer again, and the timer cancelled above starts again.
                     if (!theDose.Success)
                     {
                         SetTransOutReason(LEFT_WHY.StayingHere, "OnNextPressedAsync", $"Error w/Calc Dose so staying here");
+                        if (!glucoseEntryModel.IsDemoScenario)
+                            ((App)App.Current).FormTimeout_StartTimer(App.FORMS_WITH_TIMEOUT.E2_5,
+                                                                     Constants.E1E2E2_5E5TimeoutInSeconds, 0,
+                                                                     this.AppSaysIHaveTimedOut);
                         return;
                     }
 

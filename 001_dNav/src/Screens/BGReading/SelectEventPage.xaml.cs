@@ -164,7 +164,7 @@ namespace dNav.Screens.BGReading
         private void OnTapGestureRecognizerTapped(object sender, EventArgs args)
         {
             // In here we tapped where there is no button, so reset the timeout
-            ((App)Application.Current).FormTimeout_ResetTimer(App.FORMS_WITH_TIMEOUT.E2, 180d, 0d,
+            ((App)Application.Current).FormTimeout_ResetTimer(App.FORMS_WITH_TIMEOUT.E2, Constants.E1E2E2_5E5TimeoutInSeconds, 0d,
                 new System.Action(AppSaysIHaveTimedOut));
         }
         // =================================================================         
@@ -261,7 +261,7 @@ namespace dNav.Screens.BGReading
                 SelectedEventStackLayout = (StackLayout)s;
 
                 // This is another tap, so reset the timer.
-                ((App)Application.Current).FormTimeout_ResetTimer(App.FORMS_WITH_TIMEOUT.E2, 180d, 0d,
+                ((App)Application.Current).FormTimeout_ResetTimer(App.FORMS_WITH_TIMEOUT.E2, Constants.E1E2E2_5E5TimeoutInSeconds, 0d,
                     new System.Action(AppSaysIHaveTimedOut));
             };
             stackLayout.GestureRecognizers.Add(tapGestureRecognizer);
@@ -501,7 +501,7 @@ namespace dNav.Screens.BGReading
                 else
                 {
                     // Starts the timeout for this form.
-                    ((App)Application.Current).FormTimeout_StartTimer(App.FORMS_WITH_TIMEOUT.E2, 180d, 0d,
+                    ((App)Application.Current).FormTimeout_StartTimer(App.FORMS_WITH_TIMEOUT.E2, Constants.E1E2E2_5E5TimeoutInSeconds, 0d,
                         new System.Action(AppSaysIHaveTimedOut));
                 }
             }
@@ -526,7 +526,7 @@ namespace dNav.Screens.BGReading
             else if (_transOutReason == LEFT_WHY.Help)
             {
                 // The timer was cancelled when going to E2-Help, so start one now.
-                ((App)Application.Current).FormTimeout_StartTimer(App.FORMS_WITH_TIMEOUT.E2, 180d, 0d,
+                ((App)Application.Current).FormTimeout_StartTimer(App.FORMS_WITH_TIMEOUT.E2, Constants.E1E2E2_5E5TimeoutInSeconds, 0d,
                     new System.Action(AppSaysIHaveTimedOut));
             }
 
@@ -536,7 +536,7 @@ namespace dNav.Screens.BGReading
             else if (_transOutReason == LEFT_WHY.Next)
             {
                 // The timer was cancelled when going forward, so start one now.
-                ((App)Application.Current).FormTimeout_StartTimer(App.FORMS_WITH_TIMEOUT.E2, 180d, 0d,
+                ((App)Application.Current).FormTimeout_StartTimer(App.FORMS_WITH_TIMEOUT.E2, Constants.E1E2E2_5E5TimeoutInSeconds, 0d,
                     new System.Action(AppSaysIHaveTimedOut));
 
                 MakeSureSelectedEventIsVisible();
@@ -620,7 +620,7 @@ namespace dNav.Screens.BGReading
                     ContainingNavigation = navPageForE1toE4,
 
                     E1to7IAm = App.FORMS_WITH_TIMEOUT.E2_HELP,
-                    SimulateBackAfterTheseNumSeconds = 180,
+                    SimulateBackAfterTheseNumSeconds = Constants.E1E2E2_5E5TimeoutInSeconds,
                     TellCallerThatBackWaSimulated = backWasSimulated
                 }, Constants.AnimatedTransitionsBetweenScreens); 
 
@@ -797,7 +797,7 @@ namespace dNav.Screens.BGReading
                                 E1to7IAm = App.FORMS_WITH_TIMEOUT.E5,
 
                                 // This renders immediately when first pushed, then after this number of seconds frm when first became visible on screen, simulate Next() being tapped.
-                                SimulateNextAfterTheseNumSeconds = 180,
+                                SimulateNextAfterTheseNumSeconds = Constants.E1E2E2_5E5TimeoutInSeconds,
                                 ShouldRemoveFromStack = true,
 
                                 NextPage = new SummaryPage(navPageForE1toE4, glucoseEntryModel, defaultHourOffset: 0)
@@ -829,9 +829,12 @@ namespace dNav.Screens.BGReading
                             glucoseEntryModel.MyAIDF, dateAndTime, glucoseEntryModel.Glucose, eventType);
 
                         // When the calculation fails no screen is pushed; the finally block still
-                        // re-enables Next, so the user stays here.
+                        // re-enables Next, so the user stays here, and the form's timer starts again.
                         if (theResult.Success == false)
                         {
+                            if (!glucoseEntryModel.IsDemoScenario)
+                                ((App)Application.Current).FormTimeout_StartTimer(App.FORMS_WITH_TIMEOUT.E2, Constants.E1E2E2_5E5TimeoutInSeconds, 0d,
+                                    new System.Action(AppSaysIHaveTimedOut));
                             return;
                         }
 
