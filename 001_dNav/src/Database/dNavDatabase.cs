@@ -1104,7 +1104,7 @@ namespace dNav.Database
             int maxIDtoDelete = lastLocalID - maxRowsToKeep;
             int firstLocalID = database.ExecuteScalar<int>($"select coalesce(min(LocalID),0) from PhoneLogMessage");
             // Skips the delete when nothing lies at or below the cutoff.
-            if (firstLocalID < maxIDtoDelete)
+            if (firstLocalID <= maxIDtoDelete)
             {
                 numDeleted = DeleteLogMessagesAtOrBelowThisID(maxIDtoDelete);
             }
@@ -1126,7 +1126,7 @@ namespace dNav.Database
             // skipped.
             var toDumpSize = 187500;
             // Some platform strings get a smaller budget of 56000 instead of 187500.
-            if (platform.Contains("kitkit") || (platform.Contains("android")&&platform.Contains("4.4.") || platform.Contains("android, manufacturer=unknown, model=android sdk built for x86_64, version=lollipop, versionrelease=5.0.2")))
+            if (platform.Contains("kitkat") || (platform.Contains("android")&&platform.Contains("4.4.") || platform.Contains("android, manufacturer=unknown, model=android sdk built for x86_64, version=lollipop, versionrelease=5.0.2")))
             {
                 toDumpSize = 56000;
             }

@@ -559,9 +559,8 @@ namespace dNav.Network
                     ApiResponse<int> tupResults = await TryToDebugDumpDBToServer_Work(theDB, specificSubset, didServerRequestTheDump);
                     if (!tupResults.Success)
                     {
-                        // On failure, the worker returns the bits still unsent, so the next
-                        // attempt sends only those. A failure that reports 0 remaining bits also
-                        // ends the loop below.
+                        // On failure, the worker returns the bits this round tried to send, so the
+                        // next attempt sends them again.
                         specificSubset = tupResults.Result;
                         numFailedAttempts++;
                         // There are other failures, like those already cascaded to/from the next levels down, and app content issues
@@ -811,7 +810,7 @@ namespace dNav.Network
                     theDB.LogWarnIf(bit, CLASS, ME, $"DbgDump send FAILED (so made no SQLite changes, and will try again next time app starts)");
                     // On failure no local rows are changed, so everything in this round is sent
                     // again on the next attempt.
-                    return ApiResponse<int>.Failed(fullDbDto.itemsNotSentBits);
+                    return ApiResponse<int>.Failed(subset);
                 }
             }
 

@@ -117,13 +117,11 @@ namespace dNav.Network
                 BaseAddress = new Uri(config.BackendWebServiceAPI)
             };
 
-            // The app fingerprint passed in goes into the header, while the path uses
-            // App.AppFingerprint.
             AddAPIAuthHeaders(client.DefaultRequestHeaders, licKey, confCode, appFp.ToString(), config.BackendAPIKey);
 
             try
             {                
-                string meth = String.Format(copyofHeartbeatEndpoint, lanvilorID, App.AppFingerprint, fakePin, fakeConfCode, fakeEKey);
+                string meth = String.Format(copyofHeartbeatEndpoint, lanvilorID, appFp, fakePin, fakeConfCode, fakeEKey);
                 HttpResponseMessage response = client.GetAsync(meth).Result;
 
                 if (response.IsSuccessStatusCode)

@@ -38,9 +38,9 @@ namespace dNav.Common.Models
             }
             set
             {
-                // A null value throws here. An empty string splits into one empty element, which
-                // only clears MinSupportedVersionString.
-                var splitString = value.Split('|');
+                // A null value is taken as an empty string, which splits into one empty element
+                // and only clears MinSupportedVersionString.
+                var splitString = (value ?? "").Split('|');
 
                 // If the Reqs string is properly formed, process it
                 if (splitString.Count() > 0)
