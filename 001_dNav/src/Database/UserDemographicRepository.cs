@@ -32,10 +32,8 @@ namespace dNav.Database
             int result = 0;
             try
             {
-                result = await connection.InsertAsync( new UserDemographic()
-                {
-                    LocalID = localID,
-                } );
+                // Written with its key, which InsertAsync would leave to AutoIncrement.
+                result = await connection.ExecuteAsync( "INSERT INTO UserDemographic (LocalID) VALUES (?)", localID );
 
                 // Set a status message here
                 StatusMessage = string.Format( "{0} record(s) added under identifier [localID: {1}]", result, localID );

@@ -339,13 +339,8 @@ namespace dNav.Screens.BGReading
                 // The busy flag is set and cleared through the main thread, because this method
                 // can run from a timer callback in demo mode.
                 MainThread.BeginInvokeOnMainThread(() => { pageModel.IsDoingNextButtonClick = true; });
-                // In demo mode the timer was never started, and this call can run off the main
-                // thread.
-                if (!glucoseEntryModel.IsDemoScenario)
-                {
-                    // If this is a demo scenario the timer cancel will blow up becase we weren't on main thread
-                    ((App)App.Current).FormTimeout_CancelTimer(App.FORMS_WITH_TIMEOUT.E2_5);
-                }
+                // A demo entry starts this page's timer too when it comes back from help or a later screen.
+                ((App)App.Current).FormTimeout_CancelTimer(App.FORMS_WITH_TIMEOUT.E2_5);
 
                 try
                 {

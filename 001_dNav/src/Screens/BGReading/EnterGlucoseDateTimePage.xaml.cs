@@ -475,11 +475,10 @@ namespace dNav.Screens.BGReading
                 pageModel.IsDoingNextButtonClick = true;
             });
 
-            // In the demo scenario no timer was started, so there is nothing to cancel. The AIDF
-            // is also left as set.
+            // A demo entry starts this screen's timer too when it comes back from help or E2. The
+            // demo's AIDF is left as set.
+            ((App)Application.Current).FormTimeout_CancelTimer(App.FORMS_WITH_TIMEOUT.E1);
             if (!glucoseEntryModel.IsDemoScenario) {
-                ((App)Application.Current).FormTimeout_CancelTimer(App.FORMS_WITH_TIMEOUT.E1);
-
                 // get latest AIDF in case it changed b/w popup open and user taps Next
                 glucoseEntryModel.GetLatestAIDFInCaseItChanged();
             }

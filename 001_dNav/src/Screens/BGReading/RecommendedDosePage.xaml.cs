@@ -322,11 +322,8 @@ namespace dNav.Screens.BGReading
                     btnNext.IsEnabled = false;
                 });
 
-                // Demo entries never started this screen's timer, so there is nothing to cancel.
-                if (!glucoseEntryModel.IsDemoScenario)
-                {
-                    ((App) Application.Current).FormTimeout_CancelTimer(App.FORMS_WITH_TIMEOUT.E3);
-                }
+                // A demo entry starts this screen's timer too when it comes back from help or the summary.
+                ((App) Application.Current).FormTimeout_CancelTimer(App.FORMS_WITH_TIMEOUT.E3);
 
                 // The entry is saved unfinalised before the summary page is built, so the summary
                 // reads the final dose.

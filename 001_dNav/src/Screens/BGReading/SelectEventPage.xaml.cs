@@ -750,12 +750,8 @@ namespace dNav.Screens.BGReading
                     btnNext.IsEnabled = false;
                 });
 
-                // A demo keeps its timer because the demo presses Next by itself and no user is
-                // there to time out.
-                if (!glucoseEntryModel.IsDemoScenario)
-                { 
-                    ((App)Application.Current).FormTimeout_CancelTimer(App.FORMS_WITH_TIMEOUT.E2);
-                }
+                // A demo entry starts this form's timer too when it comes back from help or a later screen.
+                ((App)Application.Current).FormTimeout_CancelTimer(App.FORMS_WITH_TIMEOUT.E2);
                 try
                 {
                     Regimen regimen = glucoseEntryModel.Regimen;
